@@ -83,6 +83,10 @@ public class MainThreadEventCenter
             m_funArr[id] = Delegate.Combine(m_funArr[id], del);
         }
     }
+    public void AddEvent<T>(int id, Action<T> del)
+    {
+        AddEvent(id, (Delegate)del);
+    }
     /// <summary>
     /// remove 
     /// </summary>

@@ -12,6 +12,12 @@ public static class Shell
     public const int Level_Error = 2;
     public const int Level_Suc = 3;
 
+    public static class LogType
+    {
+        public const int INFO = Level_Normal;
+        public const int ERROR = Level_Error;
+    }
+
     /// <summary>
     /// A WPF app has no console of its own. AllocConsole gives Console.WriteLine a window to write
     /// to.

@@ -583,7 +583,7 @@ using System.Security.Cryptography;
             hdr.crc8 = crc8;
 
             // Fill the struct CommomHeader into the array to_send.
-            byte[] to_send = PelsaNo.Utility.StrcutToBytes(hdr);
+            byte[] to_send = Utility.StrcutToBytes(hdr);
 
             to_send.CopyTo(package, 0);
             // Fill the data section into the array to_send.

@@ -149,3 +149,86 @@ public class XmlDeviceConfigParse
         return bflag;
     }
 }
+
+public static class Utility
+{
+    public static byte[] StrcutToBytes(object structObj)
+    {
+        int size = System.Runtime.InteropServices.Marshal.SizeOf(structObj);
+        byte[] bytes = new byte[size];
+        System.IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(size);
+        try
+        {
+            System.Runtime.InteropServices.Marshal.StructureToPtr(structObj, ptr, false);
+            System.Runtime.InteropServices.Marshal.Copy(ptr, bytes, 0, size);
+        }
+        finally
+        {
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(ptr);
+        }
+        return bytes;
+    }
+
+    /// <summary>
+    /// Reads a struct of type at offset; bytes missing past the end of the buffer read as 0.
+    /// </summary>
+    public static object BytesToStruct(byte[] bytes, int offset, System.Type type)
+    {
+        int size = System.Runtime.InteropServices.Marshal.SizeOf(type);
+        byte[] raw = new byte[size];
+        System.Array.Copy(bytes, offset, raw, 0, System.Math.Max(0, System.Math.Min(size, bytes.Length - offset)));
+        System.IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(size);
+        try
+        {
+            System.Runtime.InteropServices.Marshal.Copy(raw, 0, ptr, size);
+            return System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, type);
+        }
+        finally
+        {
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(ptr);
+        }
+    }
+
+    /// <summary>
+    /// The length bits of value from bit start: BitFormOneByte(0x61, 5, 3) is 3.
+    /// </summary>
+    public static byte BitFormOneByte(byte value, int start, int length)
+    {
+        return (byte)((value >> start) & ((1 << length) - 1));
+    }
+
+    /// <summary>
+    /// Upper-case hex with a space after every n bytes.
+    /// </summary>
+    public static string hex2string(byte[] data, int n)
+    {
+        var sb = new System.Text.StringBuilder();
+        for (int i = 0; data != null && i < data.Length; i++)
+        {
+            sb.Append(data[i].ToString("X2"));
+            if ((i + 1) % n == 0 && i + 1 < data.Length)
+            {
+                sb.Append(' ');
+            }
+        }
+        return sb.ToString();
+    }
+
+    /// <summary>
+    /// 0x01020304 gives "1.2.3.4".
+    /// </summary>
+    public static string MakeLongVersionStr(uint version)
+    {
+        return string.Format("{0}.{1}.{2}.{3}", version >> 24, (version >> 16) & 0xFF, (version >> 8) & 0xFF, version & 0xFF);
+    }
+
+    public static uint MakeLongVersionInt(string version)
+    {
+        uint value = 0;
+        foreach (string part in version.Split('.'))
+        {
+            value = (value << 8) | byte.Parse(part);
+        }
+        return value;
+    }
+}

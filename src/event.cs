@@ -403,6 +403,7 @@ public class PortSendAccordPortNameEvent : BaseEvent
 /// </summary>
 public class PackageReceivedEvent : BaseEvent
 {
+    public const int EVENT_ID = EventID.CMD_PACKAGE_RECEIVED;
     public string DeviceName;
     public byte[] data;
     public int len;
@@ -513,5 +514,234 @@ public class DeviceUpdateAckEvent : BaseEvent
         updateProgress = progress;
         recode = _recode;
         ModuleId = moduleid;
+    }
+}
+
+#region 事件和服务编号
+public enum MainEventType
+{
+    DEVICE_UPGRADE = EventID.CMD_UPDATE_REQ,
+    DEVICE_UPGRADE_RES = EventID.CMD_MOTOR_UPDATE_ACK,
+    PORT_ARRIVE = EventID.CMD_PORT_ARRIVE,
+    PORT_REMOVE = EventID.CMD_PORT_REMOVE,
+    DEVICE_UPGRADE_CANCLE = EventID.CMD_UPDATE_CANCLE,
+    TEST = EventID.CMD_TEST,
+}
+
+public enum EVENT_TYPE
+{
+    ASK_LEGAL_PORT_EVT = EventID.CMD_ASKLEGALPORTS,
+    NOTIFY_DEVICE_PAGE_EVT = EventID.CMD_NOTIFYDEVICEPAGE,
+}
+
+public enum MsgIDDataCollect
+{
+    RFIDReadEvent = EventID.CMD_RFID_READ,
+}
+
+public static class MainThreadEventId
+{
+    public const int OnData = EventID.CMD_UPDATE_ACK;
+    public const int OnUpdateDevice = EventID.CMD_UPDATE_RES;
+    public const int OnFirmwareCfgDn = EventID.CMD_CONFIG_DOWNLOADED;
+}
+
+public static class Currentpage
+{
+    public const int MotorSet = 1;
+}
+
+/// <summary>
+/// RefereeUpdatePage opens the RFID settings on 1 (Currentpage.MotorSet) and closes them on 0.
+/// </summary>
+public enum MsgNavigatePage
+{
+    MsgNavigateToRfidPage = 0,
+}
+
+/// <summary>
+/// In the order of RefereeSetPage's card combo.
+/// </summary>
+public enum RFIDCardType
+{
+    BLOODCARD = 1,
+    ATTACKCARD,
+    DEFENDCARD,
+    POWERCARD,
+    SHOOTSPEEDCARD,
+    SHOOTFREQCARD,
+    FUNCTIONCARD,
+}
+
+public enum ShowInfoType
+{
+    INF_ERROR = Shell.Level_Error,
+}
+
+public enum ErrorCode
+{
+    OK = 0,
+    ERROR_FAILED = 1,
+}
+
+/// <summary>
+/// Slots of ServiceManager.m_svcArr.
+/// </summary>
+public class ID
+{
+    public class SERVICE
+    {
+        public const int COM = 5;
+    }
+}
+
+public enum ServiceType
+{
+    SERIAL_CLIENT = ID.SERVICE.COM,
+}
+
+/// <summary>
+/// The events posted to MAIN_THREAD (TellCurrentDeviceEvent, AskLegalPortsEvent) are for the
+/// serial service.
+/// </summary>
+public enum SERVICE_ID
+{
+    MAIN_THREAD = ID.SERVICE.COM,
+}
+
+public enum System_svc
+{
+    UpdateSvc = 6,
+}
+#endregion
+
+/// <summary>
+/// 模块信息（设备信息查询的应答）
+/// </summary>
+public class ModuleItemObjectEvent : BaseEvent
+{
+    public ModuleItem ModuleItem;
+    public string ModuleName;
+    public ModuleItemObjectEvent(ModuleItem item, string name)
+    {
+        id = EventID.CMD_MODULEITEM_OBJECT;
+        ModuleItem = item;
+        ModuleName = name;
+    }
+}
+
+/// <summary>
+/// RFID读卡结果
+/// </summary>
+public class RFIDReadInfoEvent : BaseEvent
+{
+    public RFID_data_t arryinfo;
+    public Cmodule_property module;
+    public RFIDReadInfoEvent(RFID_data_t _arryinfo, Cmodule_property _module)
+    {
+        id = EventID.CMD_RFID_READ;
+        arryinfo = _arryinfo;
+        module = _module;
+    }
+}
+
+/// <summary>
+/// 升级结果, Result 0 is success, 238 no answer, anything else the device's code.
+/// </summary>
+public class DeviceUpdateRESEvent : BaseEvent
+{
+    public int Result;
+    public string ModuleName;
+    public byte ModuleId;
+    public DeviceUpdateRESEvent(int result, string modulename, byte moduleid)
+    {
+        id = EventID.CMD_UPDATE_RES;
+        Result = result;
+        ModuleName = modulename;
+        ModuleId = moduleid;
+    }
+}
+
+/// <summary>
+/// 下载产品配置; strxml, when not null, is parsed instead of downloading.
+/// </summary>
+public class ConfigDownloadEvent : BaseEvent
+{
+    public string ProductId;
+    public string ProductVersion;
+    public string StrXml;
+    public ConfigDownloadEvent(string productid, string productversion, string strxml)
+    {
+        id = EventID.CMD_CONFIG_DOWNLOAD;
+        ProductId = productid;
+        ProductVersion = productversion;
+        StrXml = strxml;
+    }
+}
+
+/// <summary>
+/// 产品配置已下载, null when the download or parse failed.
+/// </summary>
+public class ConfigDownloadedEvent : BaseEvent
+{
+    public ProductAndFirmwareInfo ProductCfgObj;
+    public ConfigDownloadedEvent(ProductAndFirmwareInfo cfg)
+    {
+        id = EventID.CMD_CONFIG_DOWNLOADED;
+        ProductCfgObj = cfg;
+    }
+}
+
+public class AppConfigDownloadEvent : BaseEvent
+{
+    public string AppId;
+    public string AppVersion;
+    public AppConfigDownloadEvent(string appid, string appversion)
+    {
+        id = EventID.CMD_APPCONOFIG_DOWNLOAD;
+        AppId = appid;
+        AppVersion = appversion;
+    }
+}
+
+public class AppConfigDownloadedEvent : BaseEvent
+{
+    public string ModuleVersion;
+    public AppConfigDownloadedEvent(string moduleversion)
+    {
+        id = EventID.CMD_APPCONOFIG_DOWNLOADED;
+        ModuleVersion = moduleversion;
+    }
+}
+
+public class FirmwareDownloadEvent : BaseEvent
+{
+    public string ProductVersion;
+    public string ProductId;
+    public string ModuleVersion;
+    public string ModuleId;
+    public FirmwareDownloadEvent(string productversion, string productid, string moduleversion, string moduleid)
+    {
+        id = EventID.CMD_FIRMWARE_DOWNLOAD;
+        ProductVersion = productversion;
+        ProductId = productid;
+        ModuleVersion = moduleversion;
+        ModuleId = moduleid;
+    }
+}
+
+/// <summary>
+/// FirmwareCache is null when the download failed; LocalName names the file under firmwares/,
+/// null for firmware.bin.enc.
+/// </summary>
+public class FirmwareDownloadedEvent : BaseEvent
+{
+    public byte[] FirmwareCache;
+    public string LocalName;
+    public FirmwareDownloadedEvent(byte[] cache, string localname)
+    {
+        id = EventID.CMD_FIRMWARE_DOWNLOADED;
+        FirmwareCache = cache;
+        LocalName = localname;
     }
 }

@@ -1,4 +1,3 @@
-using SyriNia;
 using System;
 using System.Windows;
 using System.Windows.Input;

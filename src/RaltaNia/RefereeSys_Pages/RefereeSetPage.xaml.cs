@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Resources;
-using RaltaNia.RefereeSys_Page;
+using PelsaNoAssistant;
 
 namespace RaltaNia.RefereeSys_Pages
 {
@@ -136,11 +136,11 @@ namespace RaltaNia.RefereeSys_Pages
         private void BtnRead(object sender, RoutedEventArgs e)
         {
             module_property_t tomodule;
-            tomodule.type =(ushort)RFIDModuleItem.ModuleType;
-            tomodule.id = (ushort)RFIDModuleItem.ModuleId;
+            tomodule.type =(byte)RFIDModuleItem.ModuleType;
+            tomodule.id = (byte)RFIDModuleItem.ModuleId;
             CRobot_property_t torobot = new CRobot_property_t();
-            torobot.type = (ushort)RFIDModuleItem.Robot.type;
-            torobot.id = (ushort)RFIDModuleItem.Robot.id;
+            torobot.type = (byte)RFIDModuleItem.Robot.type;
+            torobot.id = (byte)RFIDModuleItem.Robot.id;
             string key = DeviceKeys.GetKeyTypeName(RFIDModuleItem.ModuleType,
                                                    RFIDModuleItem.ModuleId);
             DeviceManager.Instance.RFID_Read_Req(key, tomodule, torobot);
@@ -164,11 +164,11 @@ namespace RaltaNia.RefereeSys_Pages
             }
             //保存文件
             module_property_t tomodule;
-            tomodule.type = (ushort)RFIDModuleItem.ModuleType;
-            tomodule.id = (ushort)RFIDModuleItem.ModuleId;
+            tomodule.type = (byte)RFIDModuleItem.ModuleType;
+            tomodule.id = (byte)RFIDModuleItem.ModuleId;
             CRobot_property_t torobot = new CRobot_property_t();
-            torobot.type = (ushort)RFIDModuleItem.Robot.type;
-            torobot.id = (ushort)RFIDModuleItem.Robot.id;
+            torobot.type = (byte)RFIDModuleItem.Robot.type;
+            torobot.id = (byte)RFIDModuleItem.Robot.id;
 
 
             // Frame layout: byte 0 holds the card type with the side in bits 6–7, bytes 1–2 hold

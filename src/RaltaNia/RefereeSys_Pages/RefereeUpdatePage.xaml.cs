@@ -13,6 +13,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 
 using RaltaNia.UserControls;
+using PelsaNoAssistant;
 using RaltaNia.Help_window;
 using System.Timers;
 

@@ -1,4 +1,5 @@
 using RaltaNia.RefereeSys_Pages;
+using PelsaNoAssistant;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -123,6 +124,15 @@ namespace RaltaNia.UserControls
                 Nomal = 0,
                 PrepareUpdate,
                 Updating,
+            }
+        }
+        public class States
+        {
+            public enum BackGroundColor
+            {
+                MSG_NORMAL = GroupBoxItem.BackgroudState.Nomal,
+                MSG_QUEUEUP = GroupBoxItem.BackgroudState.PrepareUpdate,
+                MSG_PROCEEDING = GroupBoxItem.BackgroudState.Updating,
             }
         }
         public enum InfoLevel
