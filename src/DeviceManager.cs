@@ -74,6 +74,18 @@ public class DeviceManager
         // Replies reach OnParsePackage only when MainThreadEventCenter.Run drains its queue, so
         // parsing happens on the thread that calls Run.
         MainThreadEventCenter.Instance.AddEvent(PackageReceivedEvent.EVENT_ID, new Action<PackageReceivedEvent>(OnParsePackage));
+        MainThreadEventCenter.Instance.AddEvent(EventID.CMD_TELLPORTCHANGEDTOUI, new Action<TellPortChangedToUIEvent>(OnPortChanged));
+    }
+
+    /// <summary>
+    /// Records arrival (1) and removal (0) of a device for bExist.
+    /// </summary>
+    private void OnPortChanged(TellPortChangedToUIEvent ev)
+    {
+        lock (objLock)
+        {
+            m_dicState[ev.DeviceName] = ev.Signal == 1;
+        }
     }
     #endregion
 

@@ -33,6 +33,7 @@ public class ServiceManager
 
     public void Init()
     {
+        AddService(ID.SERVICE.COM, new SerialPortService(), "SerialPortService");
         AddService((int)System_svc.UpdateSvc, new UpdateService(), "UpdateService");
         AddService(7, new DataService(), "DataService");
     }
