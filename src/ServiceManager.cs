@@ -36,6 +36,7 @@ public class ServiceManager
         AddService(ID.SERVICE.COM, new SerialPortService(), "SerialPortService");
         AddService((int)System_svc.UpdateSvc, new UpdateService(), "UpdateService");
         AddService(7, new DataService(), "DataService");
+        AddService(8, new DownloadService(), "DownloadService");
     }
 
     private void AddService(int slot, BaseService svc, string name)

@@ -216,6 +216,7 @@ public class UpdageManager
     {
         MainThreadEventCenter.Instance.AddEvent(EventID.CMD_UPDATE_ACK, new Action<DeviceUpdateAckEvent>(OnDeviceUpdateAck));
         MainThreadEventCenter.Instance.AddEvent(EventID.CMD_FIRMWARE_DOWNLOADED, new Action<FirmwareDownloadedEvent>(OnGetFirmware));
+        MainThreadEventCenter.Instance.AddEvent(EventID.CMD_CONFIG_DOWNLOADED, new Action<ConfigDownloadedEvent>(OnGetConfig));
     }
 
     /// <summary>

@@ -33,7 +33,7 @@ using System.Security.Cryptography;
         Dictionary<string, UpdateEntity> m_dic;
         /// <summary>
         /// Per-device flag. 0 means idle, and OnDeviceUpdate refuses a new request while the value
-        /// is 1. Nothing in this class ever writes 1.
+        /// is 1. PreDeviceUpdate sets 1; the end ack and both timers' give-ups set 0 again.
         /// </summary>
         Dictionary<string, byte> m_dicState;
         
@@ -88,6 +88,7 @@ using System.Security.Cryptography;
                 {
                     m_bTimerResend = false;
                     m_ReqCount = 0;
+                    m_dicState[m_curDeviceName] = 0;
                     MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateRESEvent(238,m_curDeviceName,m_dic[m_curDeviceName].receiverid));
                 }
                 else
@@ -256,9 +257,9 @@ using System.Security.Cryptography;
                     else
                         m_dic[devicename] = update;
                     if (!m_dicState.ContainsKey(devicename))
-                        m_dicState.Add(devicename, 0);
+                        m_dicState.Add(devicename, 1);
                     else
-                        m_dicState[devicename] = (byte)0;
+                        m_dicState[devicename] = (byte)1;
                     // The encrypted path only arms the timer, so the first start request goes out
                     // on the next tick after 200 ms. The plain path below also sends one at once.
                     m_bTimerOpen = true;
@@ -296,9 +297,9 @@ using System.Security.Cryptography;
                     else
                         m_dic[devicename] = update;
                     if (!m_dicState.ContainsKey(devicename))
-                        m_dicState.Add(devicename, 0);
+                        m_dicState.Add(devicename, 1);
                     else
-                        m_dicState[devicename] = (byte)0;
+                        m_dicState[devicename] = (byte)1;
                     m_bTimerOpen = true;
                     DeviceUpdateReq(m_curDeviceName);
                 }

@@ -10,11 +10,31 @@ using Xunit;
 /// </summary>
 public class ServicesFixture
 {
+    public static readonly string ServerPort = FreePort();
+    public static Process Server;
+
     public ServicesFixture()
     {
+        Environment.SetEnvironmentVariable("RALTANIA_SERVER", "http://127.0.0.1:" + ServerPort + "/");
+        StartServer();
         ServiceManager.Instance.Init();
         ServiceManager.Instance.Run();
         var dm = DeviceManager.Instance;
+    }
+
+    static string FreePort()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port.ToString();
+    }
+
+    public static void StartServer()
+    {
+        Server = Start("dotnet", $"\"{Stub("FirmwareServer")}\" {ServerPort}");
+        Server.StandardOutput.ReadLine();
     }
 
     public static bool Pump(Func<bool> done, int timeoutMs = 8000)
@@ -33,13 +53,11 @@ public class ServicesFixture
     }
 
     /// <summary>
-    /// Records the events of one id posted to the main thread while in use.
+    /// Records the events of one id posted to the main thread until disposed.
     /// </summary>
-    public static System.Collections.Generic.List<T> Listen<T>(int id) where T : BaseEvent
+    public static Listener<T> Listen<T>(int id) where T : BaseEvent
     {
-        var list = new System.Collections.Generic.List<T>();
-        MainThreadEventCenter.Instance.AddEvent<T>(id, ev => list.Add(ev));
-        return list;
+        return new Listener<T>(id);
     }
 
     public static string Stub(string name)
@@ -105,5 +123,23 @@ public class Peer : IDisposable
     public void Dispose()
     {
         Unplug();
+    }
+}
+
+public class Listener<T> : System.Collections.Generic.List<T>, IDisposable where T : BaseEvent
+{
+    readonly int id;
+    readonly Action<T> handler;
+
+    public Listener(int id)
+    {
+        this.id = id;
+        handler = Add;
+        MainThreadEventCenter.Instance.AddEvent(id, handler);
+    }
+
+    public void Dispose()
+    {
+        MainThreadEventCenter.Instance.RemoveDelEvent(id, handler);
     }
 }

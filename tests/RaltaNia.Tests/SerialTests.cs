@@ -13,8 +13,8 @@ public class SerialTests
     [Fact]
     public void MotorIsNamedListedAndExists()
     {
-        var notified = ServicesFixture.Listen<NotifyDevicePageEvent>(EventID.CMD_NOTIFYDEVICEPAGE);
-        var legal = ServicesFixture.Listen<AskLegalPortsEvent>(EventID.CMD_ASKLEGALPORTS);
+        using var notified = ServicesFixture.Listen<NotifyDevicePageEvent>(EventID.CMD_NOTIFYDEVICEPAGE);
+        using var legal = ServicesFixture.Listen<AskLegalPortsEvent>(EventID.CMD_ASKLEGALPORTS);
         using (new Peer("motor"))
         {
             Assert.Contains(notified, ev => ev.LegalDevices.Contains("motor"));
@@ -22,15 +22,13 @@ public class SerialTests
             Assert.True(ServicesFixture.Pump(() => legal.Any(ev => ev.LegalDevices.Contains("motor"))));
             Assert.True(dm.bExist("motor"));
         }
-        MainThreadEventCenter.Instance.RemoveEvent(EventID.CMD_NOTIFYDEVICEPAGE);
-        MainThreadEventCenter.Instance.RemoveEvent(EventID.CMD_ASKLEGALPORTS);
     }
 
     [Fact]
     public void MotorInfoParametersAndDataExchange()
     {
-        var items = ServicesFixture.Listen<ModuleItemObjectEvent>(EventID.CMD_MODULEITEM_OBJECT);
-        var acks = ServicesFixture.Listen<MotorBaseSetAckEvent>(EventID.CMD_MOTOR_BASESET_ACK);
+        using var items = ServicesFixture.Listen<ModuleItemObjectEvent>(EventID.CMD_MODULEITEM_OBJECT);
+        using var acks = ServicesFixture.Listen<MotorBaseSetAckEvent>(EventID.CMD_MOTOR_BASESET_ACK);
         using (new Peer("motor"))
         {
             items.Clear();
@@ -68,8 +66,6 @@ public class SerialTests
             Assert.Equal(2400, data.edVoltage);
             Assert.Equal(points + 1, data.edQuepoints.Count);
         }
-        MainThreadEventCenter.Instance.RemoveEvent(EventID.CMD_MODULEITEM_OBJECT);
-        MainThreadEventCenter.Instance.RemoveEvent(EventID.CMD_MOTOR_BASESET_ACK);
     }
 
     [Fact]
@@ -104,8 +100,8 @@ public class SerialTests
     [Fact]
     public void MainboardModulesAndRfidCard()
     {
-        var items = ServicesFixture.Listen<ModuleItemObjectEvent>(EventID.CMD_MODULEITEM_OBJECT);
-        var cards = ServicesFixture.Listen<RFIDReadInfoEvent>(EventID.CMD_RFID_READ);
+        using var items = ServicesFixture.Listen<ModuleItemObjectEvent>(EventID.CMD_MODULEITEM_OBJECT);
+        using var cards = ServicesFixture.Listen<RFIDReadInfoEvent>(EventID.CMD_RFID_READ);
         using (new Peer("mainboard"))
         {
             items.Clear();
@@ -124,8 +120,6 @@ public class SerialTests
             Assert.Equal(new byte[] { 5, 0, 100, 0, 0 }, cards[0].arryinfo.property);
             Assert.Equal(0x04, cards[0].module.type);
         }
-        MainThreadEventCenter.Instance.RemoveEvent(EventID.CMD_MODULEITEM_OBJECT);
-        MainThreadEventCenter.Instance.RemoveEvent(EventID.CMD_RFID_READ);
     }
 
     [Fact]
@@ -150,8 +144,8 @@ public class SerialTests
     [Fact]
     public void UnpluggedCurrentDeviceIsDroppedAndLost()
     {
-        var notified = ServicesFixture.Listen<NotifyDevicePageEvent>(EventID.CMD_NOTIFYDEVICEPAGE);
-        var lost = ServicesFixture.Listen<LostConnectEvent>(EventID.CMD_LOSTCONNECT);
+        using var notified = ServicesFixture.Listen<NotifyDevicePageEvent>(EventID.CMD_NOTIFYDEVICEPAGE);
+        using var lost = ServicesFixture.Listen<LostConnectEvent>(EventID.CMD_LOSTCONNECT);
         var peer = new Peer("uwb");
         ServiceManager.Instance.m_svcArr[(int)SERVICE_ID.MAIN_THREAD].PostEvent(new TellCurrentDeviceEvent("uwb"));
         notified.Clear();
@@ -160,7 +154,5 @@ public class SerialTests
         Assert.True(ServicesFixture.Pump(() => lost.Count == 1));
         Assert.DoesNotContain("uwb", notified.Last().LegalDevices);
         ServiceManager.Instance.m_svcArr[(int)SERVICE_ID.MAIN_THREAD].PostEvent(new TellCurrentDeviceEvent(null));
-        MainThreadEventCenter.Instance.RemoveEvent(EventID.CMD_NOTIFYDEVICEPAGE);
-        MainThreadEventCenter.Instance.RemoveEvent(EventID.CMD_LOSTCONNECT);
     }
 }
