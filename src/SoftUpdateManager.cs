@@ -43,6 +43,7 @@ public class SoftUpdateManager
         if (m_Process == null)
         {
             m_timer.Stop();
+            return;
         }
 
         if (m_Process.MainWindowHandle != IntPtr.Zero)

@@ -18,6 +18,7 @@ namespace RaltaNia.BrabeNix
         public RefereeSysControl()
         {
             InitializeComponent();
+            combLanguage.SelectedIndex = 0;
         }
 
         private void OnComboLanguageLoaded(object sender, RoutedEventArgs e)
@@ -33,13 +34,18 @@ namespace RaltaNia.BrabeNix
             combLanguage.ItemsSource = data;
             combLanguage.DisplayMemberPath = "Name";
             combLanguage.SelectedValuePath = "Value";
-            // Index 0 selects the Chinese entry, which is also the item marked IsSelected in the
-            // XAML.
+            // Index 0 selects the Chinese entry, as the constructor does.
             combLanguage.SelectedIndex = 0;
         }
 
         private void OnLanguageSelected(object sender, SelectionChangedEventArgs e)
         {
+            string strItem = ((ComboBoxItem)((ComboBox)sender).SelectedItem).Name;
+            if (!string.IsNullOrEmpty(strItem))
+            {
+                LanguageManager.Instance.LanguageChange(strItem, this);
+                LanguageManager.Instance.LanguageChange(strItem, frame.Content);
+            }
         }
 
         #region Event
