@@ -75,8 +75,7 @@ public class SerialPortService : BaseService
             }
             else if (state.DeviceName == null)
             {
-                byte[] probe = ProtocalManager.CommonCheckDevicePackage();
-                Write(state, probe, probe.Length);
+                Probe(state);
             }
         }
     }
@@ -92,8 +91,7 @@ public class SerialPortService : BaseService
             var port = new SerialPort(name, 115200, Parity.None, 8, StopBits.One);
             port.Open();
             m_ports[name] = new PortState { Port = port };
-            byte[] probe = ProtocalManager.CommonCheckDevicePackage();
-            Write(m_ports[name], probe, probe.Length);
+            Probe(m_ports[name]);
             Shell.WriteLine(Shell.Level_Normal, "串口{0}已打开", name);
         }
         catch (Exception ex)
@@ -101,6 +99,12 @@ public class SerialPortService : BaseService
             m_failedPorts.Add(name);
             Shell.WriteLine(Shell.Level_Warning, "串口{0}打开失败:{1}", name, ex.Message);
         }
+    }
+
+    private void Probe(PortState state)
+    {
+        byte[] probe = ProtocalManager.CommonCheckDevicePackage();
+        Write(state, probe, probe.Length);
     }
 
     private void RemovePort(PortState state)

@@ -35,7 +35,7 @@ class DeviceSim
     List<byte> buffer = new List<byte>();
 
     // motor
-    byte dtCode, pwmModel = 1, setPara;
+    byte dtCode, pwmModel = 1;
     ushort speedP = 100, speedI = 10, maxSpeed = 8000;
     ushort vLimit = 2400, eLimit = 2000, sLimit = 9000;
     short speed;
@@ -214,7 +214,7 @@ class DeviceSim
                     break;
                 case 6402:
                     p.ReadByte(); dtCode = p.ReadByte(); pwmModel = p.ReadByte();
-                    speedP = p.ReadUInt16(); speedI = p.ReadUInt16(); maxSpeed = p.ReadUInt16(); setPara = p.ReadByte();
+                    speedP = p.ReadUInt16(); speedI = p.ReadUInt16(); maxSpeed = p.ReadUInt16();
                     w.Write((byte)0);
                     break;
                 case 6403:
