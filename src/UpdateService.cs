@@ -33,7 +33,7 @@ using System.Security.Cryptography;
         Dictionary<string, UpdateEntity> m_dic;
         /// <summary>
         /// Per-device flag. 0 means idle, and OnDeviceUpdate refuses a new request while the value
-        /// is 1. PreDeviceUpdate sets 1; the end ack and both timers' give-ups set 0 again.
+        /// is 1. PreDeviceUpdate sets 1; the end ack, a cancel and both timers' give-ups set 0 again.
         /// </summary>
         Dictionary<string, byte> m_dicState;
         
@@ -159,7 +159,12 @@ using System.Security.Cryptography;
 
         private void OnUpdateCancleEvent(UpdateCancleEvent obj)
         {
+            // The cancel ends the running upload: its timers stop and its module is free again.
             bCancelUpdate = true;
+            m_bTimerOpen = false;
+            m_bTimerResend = false;
+            if (m_curDeviceName != null)
+                m_dicState[m_curDeviceName] = 0;
         }
 
         private void OnDeviceUpdate(DeviceUpdateReqEvent obj)//升级请求
@@ -311,8 +316,7 @@ using System.Security.Cryptography;
         }//升级请求
         private void onDeviceUpdateAck(UpdatePackageAckEvent obj)
         {
-            // After a cancel, every ack is ignored. Since nothing is answered, the resend timers
-            // eventually give up with 238.
+            // After a cancel, every ack is ignored until the next request starts an upload.
             if (bCancelUpdate)
                 return;
             byte[] package = obj.package;

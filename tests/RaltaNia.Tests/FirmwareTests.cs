@@ -142,4 +142,31 @@ public class FirmwareTests
             Assert.Equal("1.0.4.7", MotorVersion());
         }
     }
+
+    [Fact]
+    public void CancelFreesModuleForNewUpload()
+    {
+        using (new Peer("motor"))
+        using (var results = ServicesFixture.Listen<DeviceUpdateRESEvent>(EventID.CMD_UPDATE_RES))
+        {
+            byte[] plain = new byte[30000];
+            File.WriteAllBytes("motor3.bin", plain);
+            BitConverter.GetBytes(0x01000509u).CopyTo(plain, 0);
+            File.WriteAllBytes("motor4.bin", plain);
+            var cancelled = new System.Diagnostics.Stopwatch();
+            var (_, result) = Upload("motor", "motor3.bin", 15000,
+                acks =>
+                {
+                    Assert.True(ServicesFixture.Pump(() => acks.Count > 0));
+                    ServiceManager.Instance.m_svcArr[(int)System_svc.UpdateSvc].PostEvent(new UpdateCancleEvent());
+                    cancelled.Restart();
+                    UpdageManager.Instance.UpdateDevice("motor", "motor4.bin", DataManager.Instance.Commom_Robot, new byte[12]);
+                });
+            Assert.Equal(0, result);
+            Assert.Equal("1.0.5.9", MotorVersion());
+            // The cancelled upload's resend timer would give up about 7.5 s after the cancel.
+            ServicesFixture.Pump(() => false, 8500 - (int)cancelled.ElapsedMilliseconds);
+            Assert.Equal(new[] { 0 }, results.Select(r => r.Result));
+        }
+    }
 }

@@ -66,10 +66,8 @@ namespace RaltaNia.uwb_Pages
             if (cfg.ListModules[0].ModuleVersion != ver)
             {
                 m_deviceList.Add(new ListviewDeviceInfo(ver, cfg.EnforceTime, "Formal", 1));
-                if (m_data.BytesFirmware == null)
-                {
-                    UpdageManager.Instance.GetProductFirmware();
-                }
+                m_data.BytesFirmware = null;
+                UpdageManager.Instance.GetProductFirmware();
             }
             else
             {
