@@ -16,9 +16,11 @@ namespace RaltaNia.Resources
         private void titleBar_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             // The sender is an element in the window template, so TemplatedParent is the styled
-            // window. DragMove must run while the left button is down.
+            // window. DragMove must run while the left button is down; it returns when the button
+            // is released, so the event is marked handled before the Border below sees it.
             var win = (Window)((FrameworkElement)sender).TemplatedParent;
             win.DragMove();
+            e.Handled = true;
         }
 
         /// <summary>
