@@ -76,8 +76,8 @@ using System.Security.Cryptography;
             
             if (!m_bTimerResend)
                 return;
-            // An unacknowledged data or end packet is resent every 500 ms. After 15 resends (about
-            // 7.5 s) the upload stops and result 238 is posted.
+            // An unacknowledged data or end packet, or a refused data packet, is resent every
+            // 500 ms. After 15 resends (about 7.5 s) the upload stops and result 238 is posted.
             if ((DateTime.Now - m_lasttime).TotalMilliseconds > 500)
             {
                 m_lasttime = DateTime.Now;//重发算超时
@@ -242,7 +242,8 @@ using System.Security.Cryptography;
                     Shell.WriteLine(0, "version:{0}", header.firmware_version);
                     uint raw_data_length = header.raw_data_length;
                     // Payload length = file length − header size − tail size. A file shorter than
-                    // header plus tail gives a negative length and lands in the catch.
+                    // header plus tail gives a negative length and lands in the catch, which
+                    // reports result 0xff.
                     int len = read.Length - Marshal.SizeOf(typeof(firmware_file_header)) - Marshal.SizeOf(typeof(firmware_file_tail));
                     byte[] data = new byte[len];
                     Array.Copy(read, Marshal.SizeOf(typeof(firmware_file_header)), data, 0, len);
@@ -275,6 +276,7 @@ using System.Security.Cryptography;
                 catch (Exception e)
                 {
                     Shell.WriteLine(2, e.Message);
+                    MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateRESEvent(0xff, obj.ModuleName, obj.ModuleId));
                 }
             }//读取升级固件 打包成消息 发送
             else
@@ -311,6 +313,7 @@ using System.Security.Cryptography;
                 catch (Exception e)
                 {
                     Shell.WriteLine(2, e.Message);
+                    MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateRESEvent(0xff, obj.ModuleName, obj.ModuleId));
                 }
             }
         }//升级请求
@@ -375,10 +378,12 @@ using System.Security.Cryptography;
                     {
                         return;
                     }
-                    m_bTimerResend = false;
-                    m_ReqCount = 0;
+                    // A refused block leaves the resend timer armed, so it is sent again until the
+                    // resends give up with 238.
                     if (upgrade_data_Ack.ret_code == (byte)0)
                     {
+                        m_bTimerResend = false;
+                        m_ReqCount = 0;
                         UpdateEntity entity = m_dic[name];
                         entity.seq++;
                         //循环发送固件内容，每次发送256个字节，直至发送完成

@@ -56,9 +56,10 @@ public class XmlDeviceConfigParse
             // 模块
             foreach (XmlNode temp in node.ChildNodes)
             {
-                // A text or comment child has null Attributes, so indexing throws and the whole
-                // parse returns null.
+                // A text or comment child has no attributes and is not a module.
                 XmlAttributeCollection attrs = temp.Attributes;
+                if (attrs == null)
+                    continue;
 
                 // Module attributes are optional. Absent ones leave their fields null.
                 ModuleInfo modelInf = new ModuleInfo();

@@ -101,7 +101,7 @@ public class lineGraph
             // was added.
             if (point.X == x && point.Y == y)
             {
-                line.Points.RemoveAt(i);
+                line.Points.RemoveAt(i--);
             }
         }
         graph.InvalidatePlot(true);                 // Invalid the plot, then print again
@@ -126,6 +126,7 @@ public class lineGraph
         };
         // Add axis to the Plot_Model
         graph.Axes.Add(xAxis);
+        graph.InvalidatePlot(true);                 // Invalid the plot, then print again
     }
 
     /// <summary>
@@ -146,5 +147,6 @@ public class lineGraph
         };
         // Add axis to the Plot_Model
         graph.Axes.Add(yAxis);
+        graph.InvalidatePlot(true);                 // Invalid the plot, then print again
     }
 }

@@ -282,10 +282,6 @@ namespace RobotAssistant
     {
         private System.Windows.Controls.Image image;
 
-        /// <summary>
-        /// The margin is not applied until move is called, so a new image appears at 0,0 despite
-        /// its stored coordinate.
-        /// </summary>
         public Image(double x, double y, double width, double height, Uri uri)
         {
             image = new System.Windows.Controls.Image();
@@ -293,6 +289,7 @@ namespace RobotAssistant
             image.Height = height;
             image.Source = new BitmapImage(uri);
             coordinate = new Point(x, y);
+            image.Margin = new Thickness(coordinate.X, coordinate.Y, 0, 0);
         }
         public override void move(double x, double y)
         {

@@ -185,8 +185,10 @@ class DeviceSim
                 {
                     uint sequence = p.ReadUInt32();
                     p.ReadBytes(12);
-                    m.Blocks[sequence] = p.ReadBytes(256);
-                    w.Write((byte)0); w.Write(sequence);
+                    // A block outside the announced image is refused.
+                    bool fits = sequence * 256L < m.UpgradeLength;
+                    if (fits) m.Blocks[sequence] = p.ReadBytes(256);
+                    w.Write((byte)(fits ? 0 : 1)); w.Write(sequence);
                     break;
                 }
                 case 0x83:

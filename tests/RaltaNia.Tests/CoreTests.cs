@@ -62,10 +62,33 @@ public class CoreTests
         graph.removePoints(line, 1, 10);
         Assert.Equal(new[] { new DataPoint(2, 20) }, line.Points);
 
+        var view = new CountingView();
+        ((IPlotModel)graph.graph).AttachPlotView(view);
+        graph.changeXAxis(1, 200, 20);
         graph.changeYAxis(-500, 500, 100);
+        Assert.Equal(2, view.Invalidated);
         Assert.Equal(2, graph.graph.Axes.Count);
         Assert.Contains(graph.graph.Axes, a => a.Minimum == -500 && a.Maximum == 500);
         graph.removeSeries(line);
         Assert.Empty(graph.graph.Series);
     }
+}
+
+/// <summary>
+/// A plot view that only counts the redraws its model asks for.
+/// </summary>
+class CountingView : IPlotView
+{
+    public int Invalidated;
+    public void InvalidatePlot(bool updateData) => Invalidated++;
+    public PlotModel ActualModel => null;
+    Model IView.ActualModel => null;
+    public IController ActualController => null;
+    public OxyRect ClientArea => new OxyRect(0, 0, 100, 100);
+    public void HideTracker() { }
+    public void HideZoomRectangle() { }
+    public void SetClipboardText(string text) { }
+    public void SetCursorType(CursorType cursorType) { }
+    public void ShowTracker(TrackerHitResult trackerHitResult) { }
+    public void ShowZoomRectangle(OxyRect rectangle) { }
 }

@@ -106,7 +106,7 @@ public class FirmwareTests
     [Fact]
     public void UploadFailures()
     {
-        using (new Peer("motor"))
+        using (var motor = new Peer("motor"))
         {
             GetConfig("motor");
             UpdageManager.Instance.GetProductFirmware();
@@ -117,6 +117,14 @@ public class FirmwareTests
             Assert.Equal(2, Upload("motor", "bad.bin.enc").result);
 
             Assert.Equal(new float[] { -1 }, Upload("motor", "missing.bin").progress);
+
+            // After a reset the device refuses every block, as no upload was announced to it.
+            File.WriteAllBytes("motor5.bin", new byte[30000]);
+            Assert.Equal(238, Upload("motor", "motor5.bin", 15000, acks =>
+            {
+                Assert.True(ServicesFixture.Pump(() => acks.Count > 0));
+                motor.Restart();
+            }).result);
         }
         File.WriteAllBytes("strike.bin", new byte[300]);
         Assert.Equal(238, Upload("strike", "strike.bin", 10000).result);

@@ -88,6 +88,7 @@ public class Peer : IDisposable
 {
     public readonly string Name;
     public readonly string Port;
+    readonly string far;
     Process socat, sim;
 
     public Peer(string kind)
@@ -96,12 +97,23 @@ public class Peer : IDisposable
         string dir = Path.Combine(Path.GetTempPath(), "raltania-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         Port = Path.Combine(dir, "A");
-        string far = Path.Combine(dir, "B");
+        far = Path.Combine(dir, "B");
         socat = ServicesFixture.Start("socat", $"pty,raw,echo=0,link={Port} pty,raw,echo=0,link={far}");
         SpinWait.SpinUntil(() => File.Exists(Port) && File.Exists(far), 5000);
         sim = ServicesFixture.Start("dotnet", $"\"{ServicesFixture.Stub("DeviceSim")}\" {far} {kind}");
         ServiceManager.Instance.m_svcArr[ID.SERVICE.COM].PostEvent(new PortArriveEvent(Port));
         Assert.True(ServicesFixture.Pump(() => DeviceManager.Instance.bExist(kind)), kind + " was not named");
+    }
+
+    /// <summary>
+    /// Starts the device again on the same port, as a reset does: the port stays, what the device
+    /// was sent is gone.
+    /// </summary>
+    public void Restart()
+    {
+        sim.Kill();
+        sim.WaitForExit();
+        sim = ServicesFixture.Start("dotnet", $"\"{ServicesFixture.Stub("DeviceSim")}\" {far} {Name}");
     }
 
     /// <summary>

@@ -25,12 +25,13 @@ namespace RaltaNia.BrabeNix
         {
             var data = new List<CategoryInfo>();
 
-            // Value matches the ComboBoxItem names in the XAML; setting ItemsSource replaces those
-            // declared items with these entries.
+            // Value matches the ComboBoxItem names in the XAML. ItemsSource may only be set on an
+            // empty Items collection, so the declared items are cleared first.
             data.Add(new CategoryInfo() { Name = "中文", Value = "zh_CN" });
             data.Add(new CategoryInfo() { Name = "English", Value = "en_US" });
             data.Add(new CategoryInfo() { Name = "日本語の", Value = "ja_JA" });
 
+            combLanguage.Items.Clear();
             combLanguage.ItemsSource = data;
             combLanguage.DisplayMemberPath = "Name";
             combLanguage.SelectedValuePath = "Value";
@@ -40,7 +41,8 @@ namespace RaltaNia.BrabeNix
 
         private void OnLanguageSelected(object sender, SelectionChangedEventArgs e)
         {
-            string strItem = ((ComboBoxItem)((ComboBox)sender).SelectedItem).Name;
+            object item = ((ComboBox)sender).SelectedItem;
+            string strItem = item is CategoryInfo info ? info.Value : (item as ComboBoxItem)?.Name;
             if (!string.IsNullOrEmpty(strItem))
             {
                 LanguageManager.Instance.LanguageChange(strItem, this);

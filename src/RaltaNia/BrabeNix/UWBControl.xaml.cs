@@ -75,6 +75,8 @@ namespace RaltaNia.BrabeNix
             data.Add(new CategoryInfo() { Name = "English", Value = "en_US" });
             data.Add(new CategoryInfo() { Name = "日本語の", Value = "ja_JA" });
 
+            // ItemsSource may only be set on an empty Items collection.
+            combLanguage.Items.Clear();
             combLanguage.ItemsSource = data;
             combLanguage.DisplayMemberPath = "Name";
             combLanguage.SelectedValuePath = "Value";
@@ -83,9 +85,10 @@ namespace RaltaNia.BrabeNix
 
         private void OnLanguageSelected(object sender, SelectionChangedEventArgs e)
         {
-            // The cast requires the selected item to be a ComboBoxItem whose Name is the locale
-            // code (zh_CN, en_US, ja_JA).
-            string strItem = ((ComboBoxItem)((ComboBox)sender).SelectedItem).Name;
+            // The locale code (zh_CN, en_US, ja_JA) is a declared ComboBoxItem's Name or a loaded
+            // CategoryInfo's Value; a cleared selection gives none.
+            object item = ((ComboBox)sender).SelectedItem;
+            string strItem = item is CategoryInfo info ? info.Value : (item as ComboBoxItem)?.Name;
             if (!string.IsNullOrEmpty(strItem))
             {
                 // The change is applied to this control and to the page currently in the frame,

@@ -238,9 +238,6 @@ namespace RaltaNia.UserControls
         }
         public void BtnUpdateEnter()
         {
-            // The flag is set before the check, so even after the failure path the next click goes
-            // to BtnUpdateCancle.
-            bBtnUpdateFlag = true;
             // m_LocalFirmwPath stays the bare "firmwares/" folder until UpdateFormCfg finds a
             // newer version. That folder is not a file, so File.Exists is false and the row
             // reports a download failure.
@@ -250,6 +247,7 @@ namespace RaltaNia.UserControls
                 TxtInfoShow(InfoLevel.Failed, "固件下载失败");
                 return;
             }
+            bBtnUpdateFlag = true;
             buttonUpdate.Content = "取消";
             TxtInfoShow(InfoLevel.Warning, "等待升级");
             // The queue later calls ClickUpdate. Only one module updates at a time, and the next
