@@ -60,7 +60,7 @@ public abstract class BaseService
             // dropped.
             if (m_queEvent.Count > MAX_QUE_EVENT_NUM)
             {
-                Shell.WriteLine(1, "{0} : Queue is full", ServiceName);
+                Shell.WriteLine(Shell.Level_Warning, "{0} : Queue is full", ServiceName);
             }
         }
     }
@@ -111,7 +111,7 @@ public abstract class BaseService
         catch (Exception ex)
         {
 
-            Shell.WriteLine(2, ex.Message);
+            Shell.WriteLine(Shell.Level_Error, ex.Message);
             return;
         }
     }

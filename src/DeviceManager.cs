@@ -37,7 +37,7 @@ public class DeviceManager
     /// </summary>
     private DeviceManager()
     {
-        Shell.WriteLine(3, "DeviceManager Start Initial !");
+        Shell.WriteLine(Shell.Level_Suc, "DeviceManager Start Initial !");
         m_dicState = new Dictionary<string, bool>();
         this.objLock = new object();
 
@@ -419,7 +419,7 @@ public class DeviceManager
                 // dispatches it.
                 ModuleItem item = new ModuleItem(commonHeader.sender.type, commonHeader.sender.id, response.loader_version, response.app_version, response.deviceId, robot, response.reserved);
                 MainThreadEventCenter.Instance.PostEvent( new ModuleItemObjectEvent(item, ev.DeviceName));
-                Shell.WriteLine(3, "device_id:0x {0},AppVersion:{1},Load_version:{2}", Utility.hex2string(response.deviceId, 4), Utility.MakeLongVersionStr(response.app_version), Utility.MakeLongVersionStr(response.loader_version));
+                Shell.WriteLine(Shell.Level_Suc, "device_id:0x {0},AppVersion:{1},Load_version:{2}", Utility.hex2string(response.deviceId, 4), Utility.MakeLongVersionStr(response.app_version), Utility.MakeLongVersionStr(response.loader_version));
 
             }
             else if (commonHeader.cmd_Id == DataDef.Command.PARAMETER_CHECK)//基本信息反馈
@@ -437,7 +437,7 @@ public class DeviceManager
 
                 m_data.BasicCheckTime = System.DateTime.Now;
 
-                Shell.WriteLine(3, "收到基本数据查询包，并提交到数据中心");
+                Shell.WriteLine(Shell.Level_Suc, "收到基本数据查询包，并提交到数据中心");
             }
             else if (commonHeader.cmd_Id == DataDef.Command.BASICPARAM_SET_REQ)//基本信息设置反馈
             {
@@ -448,12 +448,12 @@ public class DeviceManager
                 // recode.
                 if (response.recode == 0)
                 {
-                    Shell.WriteLine(3, "电调基本参数设置成功");
+                    Shell.WriteLine(Shell.Level_Suc, "电调基本参数设置成功");
                     MainThreadEventCenter.Instance.PostEvent( new MotorBaseSetAckEvent(DataDef.DataType.BASE, response.recode));
                 }
                 else
                 {
-                    Shell.WriteLine(3, "电调基本参数设置失败:0x{0:X2}", response.recode);
+                    Shell.WriteLine(Shell.Level_Suc, "电调基本参数设置失败:0x{0:X2}", response.recode);
                     MainThreadEventCenter.Instance.PostEvent( new MotorBaseSetAckEvent(DataDef.DataType.BASE, response.recode));
                 }
             }
@@ -466,7 +466,7 @@ public class DeviceManager
                 m_data.adVlimit = response.dt_outvoltage_limit;
                 m_data.adDeviceId = response.dt_id;
 
-                Shell.WriteLine(3, "收到高级数据查询包，并提交到数据中心");
+                Shell.WriteLine(Shell.Level_Suc, "收到高级数据查询包，并提交到数据中心");
             }
             else if (commonHeader.cmd_Id == DataDef.Command.ADVANCED_PARA_SET)
             {
@@ -474,11 +474,11 @@ public class DeviceManager
                 m_data.AdvanceParaSetRecode = response.recode;
                 if (response.recode == 0)
                 {
-                    Shell.WriteLine(3, "电调高级参数设置成功");
+                    Shell.WriteLine(Shell.Level_Suc, "电调高级参数设置成功");
                 }
                 else
                 {
-                    Shell.WriteLine(3, "电调高级参数设置失败:0x{0:X2}", response.recode);
+                    Shell.WriteLine(Shell.Level_Suc, "电调高级参数设置失败:0x{0:X2}", response.recode);
                 }
 
             }
@@ -499,7 +499,7 @@ public class DeviceManager
                 m_data.updateQue(response.dt_rotationalspeed);
                 if (response.recode != 0)
                 {
-                    Shell.WriteLine(3, "电调周期数据交互失败:0x{0:X2}", response.recode);
+                    Shell.WriteLine(Shell.Level_Suc, "电调周期数据交互失败:0x{0:X2}", response.recode);
                 }
             }
         }
@@ -534,7 +534,7 @@ public class DeviceManager
                 m_data.ProductInfo.ProductName = DataDef.DeviceName.UWB;
                 m_data.ProductInfo.ProductID = DataManager.UWBProductID;
                 m_data.ProductInfo.ProductVersion = DataManager.UWBProductVersion;
-                Shell.WriteLine(3, "device_id:0x {0},AppVersion:{1},Load_version:{2}", Utility.hex2string(response.deviceId, 4), Utility.MakeLongVersionStr(response.app_version), Utility.MakeLongVersionStr(response.loader_version));
+                Shell.WriteLine(Shell.Level_Suc, "device_id:0x {0},AppVersion:{1},Load_version:{2}", Utility.hex2string(response.deviceId, 4), Utility.MakeLongVersionStr(response.app_version), Utility.MakeLongVersionStr(response.loader_version));
 
             }
             if (commonHeader.cmd_Id == DataDef.Command.UWB_GET_MODULE_INFO)
@@ -559,7 +559,7 @@ public class DeviceManager
                 m_data.anchY = response.y;
                 m_data.anchZ = response.z;
                 m_data.anchTime = System.DateTime.Now;
-                Shell.WriteLine(3, "uwb 获取指定基站坐标收到ACK");
+                Shell.WriteLine(Shell.Level_Suc, "uwb 获取指定基站坐标收到ACK");
             }
             else if (commonHeader.cmd_Id == DataDef.Command.UWB_SET_IMUML0_CALIB)
             {
@@ -567,7 +567,7 @@ public class DeviceManager
 
                 m_data.SetCalibAck = response.ack;
                 m_data.SetCalibAckTime = System.DateTime.Now;
-                Shell.WriteLine(3, "uwb 校正收到ACK");
+                Shell.WriteLine(Shell.Level_Suc, "uwb 校正收到ACK");
             }
             else if (commonHeader.cmd_Id == DataDef.Command.UWB_SET_ANCH_POS)
             {
@@ -575,7 +575,7 @@ public class DeviceManager
 
                 m_data.SetAnchAck = response.ack;
                 m_data.SetAnchAckTime = System.DateTime.Now;
-                Shell.WriteLine(3, "uwb 设置指定基站左边收到ACK");
+                Shell.WriteLine(Shell.Level_Suc, "uwb 设置指定基站左边收到ACK");
             }
             else if (commonHeader.cmd_Id == DataDef.Command.UWB_SET_WORK_MODEL)
             {
@@ -585,7 +585,7 @@ public class DeviceManager
 
                 m_data.SetWorkModeAck = response.ack;
                 m_data.SetWorkModeAckTime = System.DateTime.Now;
-                Shell.WriteLine(3, "uwb 设置工作模式反馈收到ACK");
+                Shell.WriteLine(Shell.Level_Suc, "uwb 设置工作模式反馈收到ACK");
             }
         }
         else if (ev.DeviceName == DataDef.DeviceName.MAINBOARD)
@@ -620,7 +620,7 @@ public class DeviceManager
                 m_data.ProductInfo.ProductName = DataDef.DeviceName.REFEREE;
                 m_data.ProductInfo.ProductID = DataManager.RefereeProductID;
                 m_data.ProductInfo.ProductVersion = DataManager.RefereeProductVersion;
-                Shell.WriteLine(3, "device_id:0x {0},AppVersion:{1},Load_version:{2}", Utility.hex2string(response.deviceId, 4), Utility.MakeLongVersionStr(response.app_version), Utility.MakeLongVersionStr(response.loader_version));
+                Shell.WriteLine(Shell.Level_Suc, "device_id:0x {0},AppVersion:{1},Load_version:{2}", Utility.hex2string(response.deviceId, 4), Utility.MakeLongVersionStr(response.app_version), Utility.MakeLongVersionStr(response.loader_version));
             }
         }
         else
@@ -632,7 +632,7 @@ public class DeviceManager
                 || ev.DeviceName== DataDef.DeviceName.SpeedDetect || ev.DeviceName == DataDef.DeviceName.UWB_REF
                 || ev.DeviceName == DataDef.DeviceName.WIRELESS_TRANSMISSION)
             {
-                Shell.WriteLine(1,ev.DeviceName);
+                Shell.WriteLine(Shell.Level_Warning, ev.DeviceName);
                 CommonHeader_V3 commonHeader = (CommonHeader_V3)Utility.BytesToStruct(buffer, 0, typeof(CommonHeader_V3));
                 if (commonHeader.length == 0)
                 {

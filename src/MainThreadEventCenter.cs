@@ -121,7 +121,7 @@ public class MainThreadEventCenter
             // The event stays queued even past the limit; only a log line is written.
             if (m_queEvent.Count > MAX_QUE_EVENT_NUM)
             {
-                Shell.WriteLine(1, "{0} : Queue is full", ServiceName);
+                Shell.WriteLine(Shell.Level_Warning, "{0} : Queue is full", ServiceName);
             }
         }
     }
@@ -168,7 +168,7 @@ public class MainThreadEventCenter
         }
         catch (Exception ex)
         {
-            Shell.WriteLine(2, ex.StackTrace); //输出错误栈
+            Shell.WriteLine(Shell.Level_Error, ex.StackTrace); //输出错误栈
         }
     }
     /// <summary>

@@ -85,7 +85,7 @@ public class SoftUpdateManager
 
         if (AppVersion != "1.0.0.20")
         {
-            Shell.WriteLine(1, "当前APP版本:{0},发现新版本:{1}", "1.0.0.20", AppVersion);
+            Shell.WriteLine(Shell.Level_Warning, "当前APP版本:{0},发现新版本:{1}", "1.0.0.20", AppVersion);
 
             //开启升级进程
             m_Process = Process.Start("update.exe");
@@ -153,7 +153,7 @@ public class SoftUpdateManager
 
         if (CheckUpdateFormLoacal())
         {
-            Shell.WriteLine(1, "开启本地升级进程");
+            Shell.WriteLine(Shell.Level_Warning, "开启本地升级进程");
             //开启升级进程
             m_Process = Process.Start("update.exe");
             // The local path sends version 0 because no server version is known.
@@ -249,7 +249,7 @@ public class UpdageManager
                 if (!Directory.Exists(firmwarePath))
                 {
                     Directory.CreateDirectory(firmwarePath);
-                    Shell.WriteLine(3, string.Format("Folder {0} has been created",firmwarePath));
+                    Shell.WriteLine(Shell.Level_Suc, string.Format("Folder {0} has been created",firmwarePath));
                 }
 
                 // LocalName becomes the file name under a relative "firmwares" folder, e.g.
@@ -259,7 +259,7 @@ public class UpdageManager
         }
         catch (Exception ex)
         {
-            Shell.WriteLine(2, ex.Message + ex.StackTrace);
+            Shell.WriteLine(Shell.Level_Error, ex.Message + ex.StackTrace);
         }
 
         return;

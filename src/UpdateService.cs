@@ -154,7 +154,7 @@ using System.Security.Cryptography;
 
         private void OnTest(TestEvent obj)
         {
-            Shell.WriteLine(1, "test in updateService");
+            Shell.WriteLine(Shell.Level_Warning, "test in updateService");
         }
 
         private void OnUpdateCancleEvent(UpdateCancleEvent obj)
@@ -175,7 +175,7 @@ using System.Security.Cryptography;
             {
                 if(m_dicState[obj.ModuleName] == 1)
                 {
-                    Shell.WriteLine(2, "升级正在进行中，请等待");
+                    Shell.WriteLine(Shell.Level_Error, "升级正在进行中，请等待");
                     return;
                 }
             }
@@ -191,7 +191,7 @@ using System.Security.Cryptography;
         void OnPortRemove(PortRemoveEvent obj)
         {
             string name = obj.DeviceName;
-            Shell.WriteLine(3, "remove test");
+            Shell.WriteLine(Shell.Level_Suc, "remove test");
             if (m_dicState.ContainsKey(name))
             {
                 if (m_dicState[name] == 0)
@@ -201,7 +201,7 @@ using System.Security.Cryptography;
         }
         void OnPortArrive(PortArriveEvent obj)
         {
-            Shell.WriteLine(3, "arrive test");
+            Shell.WriteLine(Shell.Level_Suc, "arrive test");
             string name = obj.DeviceName;
             if (m_dicState.ContainsKey(name))
             {
@@ -239,7 +239,7 @@ using System.Security.Cryptography;
                 {
                     byte[] read = File.ReadAllBytes(obj.bin_path);
                     firmware_file_header header = (firmware_file_header)Utility.BytesToStruct(read, 0, typeof(firmware_file_header));
-                    Shell.WriteLine(0, "version:{0}", header.firmware_version);
+                    Shell.WriteLine(Shell.Level_Normal, "version:{0}", header.firmware_version);
                     uint raw_data_length = header.raw_data_length;
                     // Payload length = file length − header size − tail size. A file shorter than
                     // header plus tail gives a negative length and lands in the catch, which
@@ -275,7 +275,7 @@ using System.Security.Cryptography;
                 }
                 catch (Exception e)
                 {
-                    Shell.WriteLine(2, e.Message);
+                    Shell.WriteLine(Shell.Level_Error, e.Message);
                     MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateRESEvent(0xff, obj.ModuleName, obj.ModuleId));
                 }
             }//读取升级固件 打包成消息 发送
@@ -312,7 +312,7 @@ using System.Security.Cryptography;
                 }
                 catch (Exception e)
                 {
-                    Shell.WriteLine(2, e.Message);
+                    Shell.WriteLine(Shell.Level_Error, e.Message);
                     MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateRESEvent(0xff, obj.ModuleName, obj.ModuleId));
                 }
             }
@@ -334,7 +334,7 @@ using System.Security.Cryptography;
                 // received before it is used to size the copy.
                 if (hdr.length > package.Length - hdrSize)
                 {
-                    Shell.WriteLine(2, "UpdateAck length error: {0}", hdr.length);
+                    Shell.WriteLine(Shell.Level_Error, "UpdateAck length error: {0}", hdr.length);
                     return;
                 }
                 byte[] msg = new byte[hdr.length];
@@ -357,11 +357,11 @@ using System.Security.Cryptography;
                         m_bTimerOpen = false;
                         m_ReqCount = 0;
                         DeviceUpdateData(name);
-                        Shell.WriteLine(1, string.Format("升级请求回复正常,{0}", name));
+                        Shell.WriteLine(Shell.Level_Warning, string.Format("升级请求回复正常,{0}", name));
                     }
                     else
                     {
-                        Shell.WriteLine(2, "UpdateStartAckError: {0}", upgrade_start_Ack.ret_code);
+                        Shell.WriteLine(Shell.Level_Error, "UpdateStartAckError: {0}", upgrade_start_Ack.ret_code);
                     }
                 }
                 if (hdr.cmd_Id == (byte)UpgradeCmd_e.UPGRADE_DATA_ACK)
@@ -405,7 +405,7 @@ using System.Security.Cryptography;
                     }
                     else
                     {
-                        Shell.WriteLine(2, "UpdateDataAckError: {0}", upgrade_data_Ack.ret_code);
+                        Shell.WriteLine(Shell.Level_Error, "UpdateDataAckError: {0}", upgrade_data_Ack.ret_code);
                     }
                 }
 
@@ -433,13 +433,13 @@ using System.Security.Cryptography;
                     if (upgrade_end_Ack.ret_code == (byte)0)
                     {
                         //升级成功
-                        Shell.WriteLine(3, "升级success");
+                        Shell.WriteLine(Shell.Level_Suc, "升级success");
                         
                         MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateRESEvent(0, name, hdr.sender.id));
                     }
                     else
                     {
-                        Shell.WriteLine(2, "UpdateEndAckError: {0}", upgrade_end_Ack.ret_code);
+                        Shell.WriteLine(Shell.Level_Error, "UpdateEndAckError: {0}", upgrade_end_Ack.ret_code);
                         MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateRESEvent(upgrade_end_Ack.ret_code, name, hdr.sender.id));
                     }
                 }
@@ -469,13 +469,13 @@ using System.Security.Cryptography;
             }
             else
             {
-                Shell.WriteLine(2, "升级类型字典不正确没有key");
+                Shell.WriteLine(Shell.Level_Error, "升级类型字典不正确没有key");
                 return;
             }
             byte[] data = Utility.StrcutToBytes(start_req);
             SendPackage(devicename, (ushort)GimbalCmd_e.UPGRADE_START, 0,
                 data, data.Length, receiver);
-            Shell.WriteLine(3, "升级请求已经发送");
+            Shell.WriteLine(Shell.Level_Suc, "升级请求已经发送");
         }
 
         void DeviceUpdateData(string devicename)
@@ -515,7 +515,7 @@ using System.Security.Cryptography;
             }
             else
             {
-                Shell.WriteLine(2, "升级类型字典不正确没有key");
+                Shell.WriteLine(Shell.Level_Error, "升级类型字典不正确没有key");
                 return;
             }
 
@@ -524,7 +524,7 @@ using System.Security.Cryptography;
         }
         void DeviceUpdateEnd(string devicename)
         {
-            Shell.WriteLine(3,"升级终止请求正在发送");
+            Shell.WriteLine(Shell.Level_Suc, "升级终止请求正在发送");
             m_bTimerResend = true;
             BState = (byte)UpdateState.SendUpdateEnd;
             //发送升级结束请求
@@ -549,7 +549,7 @@ using System.Security.Cryptography;
             }
             else
             {
-                Shell.WriteLine(2, "升级类型字典不正确没有key");
+                Shell.WriteLine(Shell.Level_Error, "升级类型字典不正确没有key");
                 return;
             }
             byte[] data = Utility.StrcutToBytes(end_req);

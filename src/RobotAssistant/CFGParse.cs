@@ -38,7 +38,7 @@ namespace RobotAssistant
             }
             catch (Exception e)
             {
-                Shell.WriteLine(2, e.Message+e.StackTrace);
+                Shell.WriteLine(Shell.Level_Error, e.Message+e.StackTrace);
 
             }
             return entity;
@@ -62,7 +62,7 @@ namespace RobotAssistant
             }
             catch (Exception e)
             {
-                Shell.WriteLine(2, e.Message + e.StackTrace);
+                Shell.WriteLine(Shell.Level_Error, e.Message + e.StackTrace);
 
             }
         }

@@ -39,7 +39,7 @@ namespace RobotAssistant
                 }
                 catch (Exception ee)
                 {
-                    Shell.WriteLine(2, ee.Message+ee.StackTrace);
+                    Shell.WriteLine(Shell.Level_Error, ee.Message+ee.StackTrace);
                 }
             }
             m_bkWith = 0;

@@ -182,7 +182,7 @@ namespace RobotAssistant
 
         private void Label_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            Shell.WriteLine(1, "Click Lable");
+            Shell.WriteLine(Shell.Level_Warning, "Click Lable");
             // Copies this label's position into the shared DataManager slot before opening the
             // modal popup, which reads it from there. The id is reset to 0.
             DataManager.Instance.UwbPosInLable.BstClickId = 0;

@@ -28,7 +28,7 @@ namespace RaltaNia.BrabeNix
             }
             catch (Exception ex)
             {
-                Shell.WriteLine(2, ex.Message);
+                Shell.WriteLine(Shell.Level_Error, ex.Message);
             }
         }
 
@@ -40,7 +40,7 @@ namespace RaltaNia.BrabeNix
             }
             catch (Exception ex)
             {
-                Shell.WriteLine(2, ex.Message);
+                Shell.WriteLine(Shell.Level_Error, ex.Message);
             }
         }
 
@@ -52,7 +52,7 @@ namespace RaltaNia.BrabeNix
             }
             catch (Exception ex)
             {
-                Shell.WriteLine(2, ex.Message);
+                Shell.WriteLine(Shell.Level_Error, ex.Message);
             }
         }
         private void OnLanguageChanged(object sender, SelectionChangedEventArgs e)

@@ -69,7 +69,7 @@ namespace RaltaNia.RefereeSys_Pages
                     item.OnBtnUpdate(null, null);
                 }
             }
-            Shell.WriteLine(3, "Once Auto over");
+            Shell.WriteLine(Shell.Level_Suc, "Once Auto over");
         }
 
         private void OnTimerCollection(object sender, EventArgs e)
@@ -408,7 +408,7 @@ namespace RaltaNia.RefereeSys_Pages
 
             if (null == FirmwareObj)
             {
-                Shell.WriteLine(2, "网络连接异常");
+                Shell.WriteLine(Shell.Level_Error, "网络连接异常");
                 this.textNet.Visibility = Visibility.Visible;
             }
             else

@@ -70,7 +70,7 @@ namespace RaltaNia.motor_Pages
             UpdageManager.Instance.UpdateDevice(DataDef.DeviceName.MOTOR, path, m_data.Commom_Robot);
             UpdatePopWindow win = new UpdatePopWindow();
             win.Version = version;
-            Shell.WriteLine(1, "open pop window");
+            Shell.WriteLine(Shell.Level_Warning, "open pop window");
             win.ShowDialog();
         }
 
@@ -95,7 +95,7 @@ namespace RaltaNia.motor_Pages
                 MessageBox.Show("正在后台下载固件,请稍后重试");
                 return;
             }
-            Shell.WriteLine(3, "select update version is :{0}", LatestAppVersion);
+            Shell.WriteLine(Shell.Level_Suc, "select update version is :{0}", LatestAppVersion);
             Update(DataManager.FirmwareName, LatestAppVersion);
         }
 

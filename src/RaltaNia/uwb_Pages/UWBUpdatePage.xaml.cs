@@ -141,11 +141,11 @@ namespace RaltaNia.uwb_Pages
             UpdatePopWindow win = new UpdatePopWindow();
            
                 win.Version = "0.0.0.0";
-            Shell.WriteLine(1, "open pop window");
+            Shell.WriteLine(Shell.Level_Warning, "open pop window");
             
 
             win.ShowDialog();
-            Shell.WriteLine(1, "ok");
+            Shell.WriteLine(Shell.Level_Warning, "ok");
 
         }
 
@@ -153,7 +153,7 @@ namespace RaltaNia.uwb_Pages
         {
             if (m_data.BytesFirmware != null)
             {
-                Shell.WriteLine(3, "select update version is :{0}", LatestAppVersion);
+                Shell.WriteLine(Shell.Level_Suc, "select update version is :{0}", LatestAppVersion);
                 m_data.ProgressValue = 0;
                 byte deviceid = (byte)((byte)(m_data.ProductInfo.SubModuleType << 5) | (byte)m_data.ProductInfo.SubModuleID);
                 // Passes a fixed file name and is only reached once BytesFirmware is non-null. The
@@ -163,7 +163,7 @@ namespace RaltaNia.uwb_Pages
                 {
                     win.Version = LatestAppVersion;
                 }
-                Shell.WriteLine(1, "open pop window");
+                Shell.WriteLine(Shell.Level_Warning, "open pop window");
                 win.ShowDialog();
             }
             else
