@@ -221,7 +221,7 @@ public class DeviceManager
 
         CommonHeader_V3 hdr = new CommonHeader_V3();
         hdr.cmd_Id = cmd_id;
-        hdr.hdr_flag = 0x5A;
+        hdr.hdr_flag = (byte)PelsaNo.HdrFlag_e.PROTO_FRAME_DELIMITER;
         // This is the payload length only, without header or tail. Convert.ToUInt16 throws
         // OverflowException for values below 0 or above 65535.
         hdr.length = Convert.ToUInt16(data_len);

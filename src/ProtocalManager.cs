@@ -70,15 +70,15 @@ internal class ProtocalManager
 
         module_property_t mo = new module_property_t()
         {
-            type = 0xFF,
+            type = DataDef.RobotType.ALL,
             id = 0x00
         };
         com_header.robot = mo;
 
         module_property_t snder = new module_property_t
         {
-            type = 0x80,
-            id = 0x00
+            type = DataDef.SubModuleType.UPPER_LAYER,
+            id = (byte)DataDef.MOUDLE_ID.UPPER_LAYER
         };
         com_header.sender = snder;
         com_header.seq_num = seq;
@@ -110,7 +110,7 @@ internal class ProtocalManager
         raw[headerLen - 1] = (byte)((crc16 >> 8) & 0xFF);
 
         // PostEvent only queues the frame; service slot 5 writes it later on its own loop.
-        var sev = ServiceManager.Instance.m_svcArr[5];
+        var sev = ServiceManager.Instance.m_svcArr[ID.SERVICE.COM];
         sev.PostEvent(new PortSendEvent(deviceName, raw, raw.Length));
     }
 
@@ -143,15 +143,15 @@ internal class ProtocalManager
 
         module_property_t mo = new module_property_t()
         {
-            type = 0xFF,
+            type = DataDef.RobotType.ALL,
             id = 0x00
         };
         com_header.robot = mo;
 
         module_property_t snder = new module_property_t
         {
-            type = 0x80,
-            id = 0x00
+            type = DataDef.SubModuleType.UPPER_LAYER,
+            id = (byte)DataDef.MOUDLE_ID.UPPER_LAYER
         };
         com_header.sender = snder;
         com_header.seq_num = seq;
@@ -176,7 +176,7 @@ internal class ProtocalManager
         raw[headerLen - 2] = (byte)(crc16 & 0xFF);
         raw[headerLen - 1] = (byte)((crc16 >> 8) & 0xFF);
 
-        var sev = ServiceManager.Instance.m_svcArr[5];
+        var sev = ServiceManager.Instance.m_svcArr[ID.SERVICE.COM];
         sev.PostEvent(new PortSendEvent(PortName, raw, raw.Length));
     }
 
@@ -188,7 +188,7 @@ internal class ProtocalManager
     /// </summary>
     public static byte[] CommonCheckDevicePackage()
     {
-        module_property_t receivevr = new module_property_t() { type=0xFF, id=0xFF};
+        module_property_t receivevr = new module_property_t() { type=DataDef.SubModuleType.UNKNOW, id=DataDef.SubModuleID.UNKNOW};
         //帧头的大小
         int headerLen = Marshal.SizeOf(typeof(CommonHeader_V3)) + Marshal.SizeOf(typeof(CommonTail));
 
@@ -197,23 +197,22 @@ internal class ProtocalManager
 
         CommonHeader_V3 com_header = new CommonHeader_V3();
 
-        // 0x80 is the same value as ProtocolCommand.CMD_ID_QUERY_DEVICE_INFO.
-        com_header.cmd_Id = 0x80;
+        com_header.cmd_Id = ProtocolCommand.CMD_ID_QUERY_DEVICE_INFO;
         com_header.hdr_flag = System.Convert.ToByte('Z');
         com_header.length = 0;
         com_header.receiver = receivevr;
 
         module_property_t mo = new module_property_t()
         {
-            type = 0xFF,
-            id = 0xFF
+            type = DataDef.RobotType.ALL,
+            id = DataDef.RobotID.ALL
         };
         com_header.robot = mo;
 
         module_property_t snder = new module_property_t
         {
-            type = 0x80,
-            id = 0x00
+            type = DataDef.SubModuleType.UPPER_LAYER,
+            id = (byte)DataDef.MOUDLE_ID.UPPER_LAYER
         };
         com_header.sender = snder;
         com_header.seq_num = 0x00;

@@ -50,9 +50,8 @@ public class SoftUpdateManager
         {
             m_timer.Stop();
 
-            // 170 is MessageHelper.WM_DOWNLOAD_COMPLETED (0xAA). wParam carries the switch (1
-            // local, 2 server) and lParam the packed version.
-            MessageHelper.PostMessage(m_Process.MainWindowHandle, 170, (IntPtr)m_updateSwitch, (IntPtr)m_IntAppversion);
+            // wParam carries the switch (1 local, 2 server) and lParam the packed version.
+            MessageHelper.PostMessage(m_Process.MainWindowHandle, MessageHelper.WM_DOWNLOAD_COMPLETED, (IntPtr)m_updateSwitch, (IntPtr)m_IntAppversion);
 
             // if update return 1
             if (1 == m_updateSwitch)
@@ -83,9 +82,9 @@ public class SoftUpdateManager
             return;
         }
 
-        if (AppVersion != "1.0.0.20")
+        if (AppVersion != DataManager.AppVersion)
         {
-            Shell.WriteLine(Shell.Level_Warning, "当前APP版本:{0},发现新版本:{1}", "1.0.0.20", AppVersion);
+            Shell.WriteLine(Shell.Level_Warning, "当前APP版本:{0},发现新版本:{1}", DataManager.AppVersion, AppVersion);
 
             //开启升级进程
             m_Process = Process.Start("update.exe");
@@ -134,7 +133,7 @@ public class SoftUpdateManager
     private void CheckVersionFormServer()
     {
         //Download from server update.xml
-        AppConfigDownloadEvent ackFromServer = new AppConfigDownloadEvent("roboassistant", "0.0.0.0");
+        AppConfigDownloadEvent ackFromServer = new AppConfigDownloadEvent(DataManager.AppID, "0.0.0.0");
         ServiceManager sev = ServiceManager.Instance;
         sev.m_svcArr[8].PostEvent(ackFromServer);
     }
@@ -177,7 +176,7 @@ public class MessageHelper
     public static extern int PostMessage(IntPtr wnd, int msg, IntPtr wP, IntPtr lP);
 
     /// <summary>
-    /// Same value as the literal 170 posted in SoftUpdateManager.OnPostMessage.
+    /// Posted to the updater by SoftUpdateManager.OnPostMessage.
     /// </summary>
     public const int WM_DOWNLOAD_COMPLETED = (int)0x00AA;
 }
@@ -294,13 +293,13 @@ public class UpdageManager
         {
             DeviceUpdateReqEvent ev = new DeviceUpdateReqEvent(deviceName, bin_path, DataManager.Instance.DicDeviceIDs[deviceName], robot, receiverId);
             ServiceManager sev = ServiceManager.Instance;
-            sev.m_svcArr[6].PostEvent(ev);
+            sev.m_svcArr[(int)System_svc.UpdateSvc].PostEvent(ev);
         }
         else
         {
             DeviceUpdateReqEvent ev = new DeviceUpdateReqEvent(deviceName, bin_path, deviceId, robot, receiverId);
             ServiceManager sev = ServiceManager.Instance;
-            sev.m_svcArr[6].PostEvent(ev);
+            sev.m_svcArr[(int)System_svc.UpdateSvc].PostEvent(ev);
         }
     }
 
@@ -346,7 +345,7 @@ public class UpdageManager
     public void test()
     {
         ServiceManager sev = ServiceManager.Instance;
-        sev.m_svcArr[6].PostEvent(new TestEvent());
-        sev.m_svcArr[5].PostEvent(new TestEvent());
+        sev.m_svcArr[(int)System_svc.UpdateSvc].PostEvent(new TestEvent());
+        sev.m_svcArr[ID.SERVICE.COM].PostEvent(new TestEvent());
     }
 }

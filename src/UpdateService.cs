@@ -387,7 +387,7 @@ using System.Security.Cryptography;
                         UpdateEntity entity = m_dic[name];
                         entity.seq++;
                         //循环发送固件内容，每次发送256个字节，直至发送完成
-                        if ((entity.seq) * 256 >= entity.cache.Length)
+                        if ((entity.seq) * ProtocolMicroDef.FIRMWAR_BLOCK_SIZE >= entity.cache.Length)
                         {
                             DeviceUpdateEnd(name);
                             MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateAckEvent(name, 100, upgrade_data_Ack.ret_code, hdr.sender.id));
@@ -399,7 +399,7 @@ using System.Security.Cryptography;
                             DeviceUpdateData(name);
                             // Progress is blocks acked over total blocks as a fraction. For
                             // example, 600 bytes with seq 1 gives floor(100 / 2.34) = 42.
-                            int prog = (int)Math.Floor(entity.seq * 100 / (entity.cache.Length / 256.0));
+                            int prog = (int)Math.Floor(entity.seq * 100 / (entity.cache.Length / (double)ProtocolMicroDef.FIRMWAR_BLOCK_SIZE));
                             MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateAckEvent(name, prog, upgrade_data_Ack.ret_code, hdr.sender.id));
                         }
                     }
@@ -455,12 +455,12 @@ using System.Security.Cryptography;
             start_req.deviceId = m_dic[devicename].deviceid;
 
             module_property_t receiver = new module_property_t();
-            // "motor" always uses fixed receiver type 0x09 and id 0x01. Other devices need an
+            // "motor" always uses the fixed receiver DT7 / LEFT_FRONT. Other devices need an
             // entry in Dic_DeviceKeyToType, otherwise nothing is sent.
             if (devicename == "motor")
             {
-                receiver.type = 0x09;
-                receiver.id = 0x01;
+                receiver.type = DataDef.SubModuleType.DT7;
+                receiver.id = DataDef.SubModuleID.LEFT_FRONT;
             }
             else if (DeviceKeys.Dic_DeviceKeyToType.ContainsKey(devicename))
             {
@@ -488,25 +488,25 @@ using System.Security.Cryptography;
             upgrade_data_request_t start_req = new upgrade_data_request_t();
             // The block is always 256 bytes. The last partial block keeps zeros after the real
             // data.
-            start_req.data = new byte[256];
+            start_req.data = new byte[ProtocolMicroDef.FIRMWAR_BLOCK_SIZE];
             UpdateEntity update = m_dic[devicename];
             start_req.sequence = update.seq;
             start_req.deviceId = update.deviceid;
             // The arithmetic is unsigned. Callers must only send while seq × 256 < cache length,
             // otherwise this wraps around.
-            uint remain = ((uint)update.cache.Length) - update.seq * 256;
+            uint remain = ((uint)update.cache.Length) - update.seq * ProtocolMicroDef.FIRMWAR_BLOCK_SIZE;
 
             //将部分固件内容拷贝到数据消息中
-            if (remain <= 256)
-                Array.Copy(update.cache, 256 * update.seq, start_req.data, 0, remain);
+            if (remain <= ProtocolMicroDef.FIRMWAR_BLOCK_SIZE)
+                Array.Copy(update.cache, ProtocolMicroDef.FIRMWAR_BLOCK_SIZE * update.seq, start_req.data, 0, remain);
             else
-                Array.Copy(update.cache, 256 * update.seq, start_req.data, 0, 256);
+                Array.Copy(update.cache, ProtocolMicroDef.FIRMWAR_BLOCK_SIZE * update.seq, start_req.data, 0, ProtocolMicroDef.FIRMWAR_BLOCK_SIZE);
 
             module_property_t receiver = new module_property_t();
             if (devicename == "motor")
             {
-                receiver.type = 0x09;
-                receiver.id = 0x01;
+                receiver.type = DataDef.SubModuleType.DT7;
+                receiver.id = DataDef.SubModuleID.LEFT_FRONT;
             }
             else if (DeviceKeys.Dic_DeviceKeyToType.ContainsKey(devicename))
             {
@@ -531,16 +531,16 @@ using System.Security.Cryptography;
             upgrade_end_request_t end_req = new upgrade_end_request_t();
             UpdateEntity update = m_dic[devicename];
             end_req.deviceId = update.deviceid;
-            // Verify type 1 is paired with the checksum: from the .enc header, or the MD5 computed
-            // for plain images.
-            end_req.verify_type = 1;
+            // The MD5 verify type is paired with the checksum: from the .enc header, or the MD5
+            // computed for plain images.
+            end_req.verify_type = ProtocolMicroDef.VERIFY_TYPE_MD5;
             end_req.verify_data = update.md5;
 
             module_property_t receiver = new module_property_t();
             if (devicename == "motor")
             {
-                receiver.type = 0x09;
-                receiver.id = 0x01;
+                receiver.type = DataDef.SubModuleType.DT7;
+                receiver.id = DataDef.SubModuleID.LEFT_FRONT;
             }
             else if (DeviceKeys.Dic_DeviceKeyToType.ContainsKey(devicename))
             {

@@ -187,40 +187,40 @@ namespace RaltaNia.RefereeSys_Pages
             Array.Copy(Utility.StrcutToBytes(m_RFIDProperties.DuringTimeProperty), 0, msg1, 1, 2);
             // Card types outside 1–7, including 0 for "--", get a frame with only the header
             // filled in.
-            if (m_RFIDProperties.CardTypeProperty == 1)
+            if (m_RFIDProperties.CardTypeProperty == (int)RFIDCardType.BLOODCARD)
             {
                 // Healing card: speed goes in bytes 3–4 and the limit in bytes 5–6.
                 Array.Copy(Utility.StrcutToBytes(m_RFIDProperties.AddBloodSpeedProperty), 0, msg1, 3, 2);
                 Array.Copy(Utility.StrcutToBytes(m_RFIDProperties.AddBloodLevelProperty), 0, msg1, 5, 2);
             }
-            else if (m_RFIDProperties.CardTypeProperty == 2)
+            else if (m_RFIDProperties.CardTypeProperty == (int)RFIDCardType.ATTACKCARD)
             {
                 // The attack multiplier is stored in tenths in one byte, so 1.5 becomes 15 and the
                 // usable range is 0–25.5. The cast truncates, so 1.25 is stored as 12.
                 // OnRFIDReadEvent divides by 10 again.
                 msg1[3] = (byte)(m_RFIDProperties.AttackTimesProperty*10);
             }
-            else if (m_RFIDProperties.CardTypeProperty == 3)
+            else if (m_RFIDProperties.CardTypeProperty == (int)RFIDCardType.DEFENDCARD)
             {
                 msg1[3] = m_RFIDProperties.DefendenceProperty;
             }
-            else if (m_RFIDProperties.CardTypeProperty == 4)
+            else if (m_RFIDProperties.CardTypeProperty == (int)RFIDCardType.POWERCARD)
             {
                 // Energy card: level goes in byte 3 and energy in byte 4.
                 msg1[3] = m_RFIDProperties.PowerLevelProperty;
                 msg1[4] = m_RFIDProperties.EnergyProperty;
             }
-            else if (m_RFIDProperties.CardTypeProperty == 5)
+            else if (m_RFIDProperties.CardTypeProperty == (int)RFIDCardType.SHOOTSPEEDCARD)
             {
                 // Stored in tenths as UInt16, so 12.3 becomes 123 and the maximum is 6553.5.
                 // OnRFIDReadEvent reverses this with /10.0f.
                 Array.Copy(Utility.StrcutToBytes((UInt16)(m_RFIDProperties.ShootSpeedLevelProperty*10)), 0, msg1, 3, 2);
             }
-            else if (m_RFIDProperties.CardTypeProperty == 6)
+            else if (m_RFIDProperties.CardTypeProperty == (int)RFIDCardType.SHOOTFREQCARD)
             {
                 Array.Copy(Utility.StrcutToBytes((UInt16)(m_RFIDProperties.ShootFreqLevelProperty*10)), 0, msg1, 3, 2);
             }
-            else if (m_RFIDProperties.CardTypeProperty == 7)
+            else if (m_RFIDProperties.CardTypeProperty == (int)RFIDCardType.FUNCTIONCARD)
             {
                 msg1[3] = (byte)(m_RFIDProperties.FuncCardProperty);
             }
@@ -348,8 +348,6 @@ namespace RaltaNia.RefereeSys_Pages
             if (info.property == null || info.property.Length != 5)
                 return;
 
-            // BtnSave compares against the literal codes 1–7 for the same card types. The enum
-            // values and those literals must match, or a card will not round-trip.
             if (this.m_RFIDProperties.CardTypeProperty == (int)RFIDCardType.BLOODCARD)
             {
                 // Offsets 0 and 2 here are frame bytes 3 and 5 as written by BtnSave, because the

@@ -215,7 +215,7 @@ namespace RaltaNia.RefereeSys_Pages
             // cue to retry it.
             if (this.textNet.Visibility == Visibility.Visible)
             {
-                UpdageManager.Instance.GetProductConfig("referee", "0.0.0.0");
+                UpdageManager.Instance.GetProductConfig(DataManager.RefereeProductID, DataManager.RefereeProductVersion);
             }
             
             // 清空
@@ -232,12 +232,12 @@ namespace RaltaNia.RefereeSys_Pages
         private void LoadedPage(object sender, RoutedEventArgs e)
         {           
             // 数据         
-            MainThreadEventCenter.Instance.AddEvent(512, OnQueryMuduleItemEvent);
-            MainThreadEventCenter.Instance.AddEvent(111, OnGetFirmwareCfg);
-            MainThreadEventCenter.Instance.AddEvent(513, OnNavigateEvent);
+            MainThreadEventCenter.Instance.AddEvent(EventID.CMD_MODULEITEM_OBJECT, OnQueryMuduleItemEvent);
+            MainThreadEventCenter.Instance.AddEvent(EventID.CMD_CONFIG_DOWNLOADED, OnGetFirmwareCfg);
+            MainThreadEventCenter.Instance.AddEvent(EventID.CMD_NAVIGATE_PAGE, OnNavigateEvent);
 
             // 获取固件配置
-            UpdageManager.Instance.GetProductConfig("referee", "0.0.0.0");
+            UpdageManager.Instance.GetProductConfig(DataManager.RefereeProductID, DataManager.RefereeProductVersion);
 
             // 使用刷新定时器
             Timer_Check.Start();
@@ -252,7 +252,7 @@ namespace RaltaNia.RefereeSys_Pages
         private void OnNavigateEvent(NavigatePageEvent obj)
         {
             int PageIndex = obj.PageIndex;
-            if (PageIndex == 1)
+            if (PageIndex == Currentpage.MotorSet)
             {
                 frame = new Frame();
                 RefereeSetPage setpage = new RefereeSetPage();
@@ -267,7 +267,7 @@ namespace RaltaNia.RefereeSys_Pages
                 Grid.SetRowSpan(frame, 3);
                 GridTotal.Children.Add(frame);
             }
-            else if (PageIndex == 0)
+            else if (PageIndex == (int)MsgNavigatePage.MsgNavigateToRfidPage)
             {
                 if (frame == null)
                     return;
@@ -354,9 +354,9 @@ namespace RaltaNia.RefereeSys_Pages
 
         private void UnLoaded(object sender, RoutedEventArgs e)
         {
-            MainThreadEventCenter.Instance.RemoveEvent(512);
-            MainThreadEventCenter.Instance.RemoveEvent(111);
-            MainThreadEventCenter.Instance.RemoveEvent(513);
+            MainThreadEventCenter.Instance.RemoveEvent(EventID.CMD_MODULEITEM_OBJECT);
+            MainThreadEventCenter.Instance.RemoveEvent(EventID.CMD_CONFIG_DOWNLOADED);
+            MainThreadEventCenter.Instance.RemoveEvent(EventID.CMD_NAVIGATE_PAGE);
 
             // 关闭页面 清空队列
             if (UpdateQueue.m_queue.Count > 0)
@@ -393,7 +393,7 @@ namespace RaltaNia.RefereeSys_Pages
 
             if (this.textNet.Visibility == Visibility.Visible)
             {
-                UpdageManager.Instance.GetProductConfig("referee", "0.0.0.0");
+                UpdageManager.Instance.GetProductConfig(DataManager.RefereeProductID, DataManager.RefereeProductVersion);
             }
         }
 

@@ -147,7 +147,7 @@ namespace RaltaNia.UserControls
         {
             get
             {
-                if (this.isError == 0)
+                if (this.isError == (int)ErrorCode.OK)
                 {
                     return false;
                 }
