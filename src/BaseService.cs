@@ -139,7 +139,7 @@ public abstract class BaseService
             }
             // The quit event ends the loop before dispatch, so events still queued behind it are
             // never handled.
-            if (ev.id == (int)EventID.CMD_QUIT_SERVICE)
+            if (ev.id == EventID.CMD_QUIT_SERVICE)
             {
                 break;
             }
@@ -152,5 +152,5 @@ public abstract class BaseService
     private object m_lock = new object();
     private Queue<BaseEvent> m_queEvent = new Queue<BaseEvent>();
 
-    private Delegate[] m_funArr = new Delegate[(int)EventID.MAX_EVENTID];
+    private Delegate[] m_funArr = new Delegate[EventID.MAX_EVENTID];
 }

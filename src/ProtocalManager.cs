@@ -83,8 +83,7 @@ internal class ProtocalManager
         com_header.sender = snder;
         com_header.seq_num = seq;
         // Computer the crc8
-        byte[] HeaderByteData = null;
-        HeaderByteData = Utility.StrcutToBytes(com_header);
+        byte[] HeaderByteData = Utility.StrcutToBytes(com_header);
         // The CRC8 covers every header byte except the last. crc8 is still zero in this first
         // serialization, so the header must be serialized again after it is set.
         byte crc8 = CRCCheck.GetCRC8(HeaderByteData, Marshal.SizeOf(com_header) - 1);
@@ -156,8 +155,7 @@ internal class ProtocalManager
         com_header.sender = snder;
         com_header.seq_num = seq;
         // Computer the crc8
-        byte[] HeaderByteData = null;
-        HeaderByteData = Utility.StrcutToBytes(com_header);
+        byte[] HeaderByteData = Utility.StrcutToBytes(com_header);
         byte crc8 = CRCCheck.GetCRC8(HeaderByteData, Marshal.SizeOf(com_header) - 1);
         com_header.crc8 = crc8;
 
@@ -217,8 +215,7 @@ internal class ProtocalManager
         com_header.sender = snder;
         com_header.seq_num = 0x00;
         // Computer the crc8
-        byte[] HeaderByteData = null;
-        HeaderByteData = Utility.StrcutToBytes(com_header);
+        byte[] HeaderByteData = Utility.StrcutToBytes(com_header);
         byte crc8 = CRCCheck.GetCRC8(HeaderByteData, Marshal.SizeOf(com_header) - 1);
         com_header.crc8 = crc8;
 

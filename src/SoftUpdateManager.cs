@@ -51,7 +51,7 @@ public class SoftUpdateManager
             m_timer.Stop();
 
             // wParam carries the switch (1 local, 2 server) and lParam the packed version.
-            MessageHelper.PostMessage(m_Process.MainWindowHandle, MessageHelper.WM_DOWNLOAD_COMPLETED, (IntPtr)m_updateSwitch, (IntPtr)m_IntAppversion);
+            MessageHelper.PostMessage(m_Process.MainWindowHandle, MessageHelper.WM_DOWNLOAD_COMPLETED, m_updateSwitch, m_IntAppversion);
 
             // if update return 1
             if (1 == m_updateSwitch)
@@ -178,7 +178,7 @@ public class MessageHelper
     /// <summary>
     /// Posted to the updater by SoftUpdateManager.OnPostMessage.
     /// </summary>
-    public const int WM_DOWNLOAD_COMPLETED = (int)0x00AA;
+    public const int WM_DOWNLOAD_COMPLETED = 0x00AA;
 }
 
 public class UpdageManager

@@ -143,7 +143,7 @@ using System.Security.Cryptography;
         {
             base.Init();
             AddEvent((int)MainEventType.DEVICE_UPGRADE, new Action<DeviceUpdateReqEvent>(OnDeviceUpdate));//设备升级请求
-            AddEvent((int)(int)MainEventType.DEVICE_UPGRADE_RES, new Action<UpdatePackageAckEvent>(onDeviceUpdateAck));//升级应答
+            AddEvent((int)MainEventType.DEVICE_UPGRADE_RES, new Action<UpdatePackageAckEvent>(onDeviceUpdateAck));//升级应答
             AddEvent((int)MainEventType.PORT_ARRIVE, new Action<PortArriveEvent>(OnPortArrive));
             AddEvent((int)MainEventType.PORT_REMOVE, new Action<PortRemoveEvent>(OnPortRemove));
             AddEvent((int)MainEventType.DEVICE_UPGRADE_CANCLE, new Action<UpdateCancleEvent>(OnUpdateCancleEvent));
@@ -240,7 +240,6 @@ using System.Security.Cryptography;
                     byte[] read = File.ReadAllBytes(obj.bin_path);
                     firmware_file_header header = (firmware_file_header)Utility.BytesToStruct(read, 0, typeof(firmware_file_header));
                     Shell.WriteLine(Shell.Level_Normal, "version:{0}", header.firmware_version);
-                    uint raw_data_length = header.raw_data_length;
                     // Payload length = file length − header size − tail size. A file shorter than
                     // header plus tail gives a negative length and lands in the catch, which
                     // reports result 0xff.
@@ -252,7 +251,7 @@ using System.Security.Cryptography;
                     update.encypt = header.encrypt_type;
                     // data_size is the raw length stated in the header, which need not match the
                     // payload length that is actually sent.
-                    update.data_size = (uint)raw_data_length;
+                    update.data_size = header.raw_data_length;
                     update.seq = 0;
                     update.deviceid = obj.deviceid;
                     update.md5 = header.raw_checksum;
@@ -265,7 +264,7 @@ using System.Security.Cryptography;
                     if (!m_dicState.ContainsKey(devicename))
                         m_dicState.Add(devicename, 1);
                     else
-                        m_dicState[devicename] = (byte)1;
+                        m_dicState[devicename] = 1;
                     // The encrypted path only arms the timer, so the first start request goes out
                     // on the next tick after 200 ms. The plain path below also sends one at once.
                     m_bTimerOpen = true;
@@ -306,7 +305,7 @@ using System.Security.Cryptography;
                     if (!m_dicState.ContainsKey(devicename))
                         m_dicState.Add(devicename, 1);
                     else
-                        m_dicState[devicename] = (byte)1;
+                        m_dicState[devicename] = 1;
                     m_bTimerOpen = true;
                     DeviceUpdateReq(m_curDeviceName);
                 }
@@ -344,7 +343,7 @@ using System.Security.Cryptography;
                     if (msg.Length < Marshal.SizeOf(typeof(upgrade_start_ack_t)))
                         return;
                     upgrade_start_ack_t upgrade_start_Ack = (upgrade_start_ack_t)Utility.BytesToStruct(msg, 0, typeof(upgrade_start_ack_t));
-                    if (upgrade_start_Ack.ret_code == (byte)0)
+                    if (upgrade_start_Ack.ret_code == 0)
                     {
                         // A duplicate start ack that arrives after data sending has begun is
                         // ignored, so the upload does not restart at block 0.
@@ -380,7 +379,7 @@ using System.Security.Cryptography;
                     }
                     // A refused block leaves the resend timer armed, so it is sent again until the
                     // resends give up with 238.
-                    if (upgrade_data_Ack.ret_code == (byte)0)
+                    if (upgrade_data_Ack.ret_code == 0)
                     {
                         m_bTimerResend = false;
                         m_ReqCount = 0;
@@ -428,9 +427,9 @@ using System.Security.Cryptography;
                     if (m_dicState.ContainsKey(name))
                         m_dicState[name] = 0;
                     else
-                        m_dicState.Add(name, (byte)0);
+                        m_dicState.Add(name, 0);
                         
-                    if (upgrade_end_Ack.ret_code == (byte)0)
+                    if (upgrade_end_Ack.ret_code == 0)
                     {
                         //升级成功
                         Shell.WriteLine(Shell.Level_Suc, "升级success");

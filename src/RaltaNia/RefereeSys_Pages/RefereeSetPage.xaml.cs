@@ -136,11 +136,11 @@ namespace RaltaNia.RefereeSys_Pages
         private void BtnRead(object sender, RoutedEventArgs e)
         {
             module_property_t tomodule;
-            tomodule.type =(byte)RFIDModuleItem.ModuleType;
-            tomodule.id = (byte)RFIDModuleItem.ModuleId;
+            tomodule.type =RFIDModuleItem.ModuleType;
+            tomodule.id = RFIDModuleItem.ModuleId;
             CRobot_property_t torobot = new CRobot_property_t();
-            torobot.type = (byte)RFIDModuleItem.Robot.type;
-            torobot.id = (byte)RFIDModuleItem.Robot.id;
+            torobot.type = RFIDModuleItem.Robot.type;
+            torobot.id = RFIDModuleItem.Robot.id;
             string key = DeviceKeys.GetKeyTypeName(RFIDModuleItem.ModuleType,
                                                    RFIDModuleItem.ModuleId);
             DeviceManager.Instance.RFID_Read_Req(key, tomodule, torobot);
@@ -164,11 +164,11 @@ namespace RaltaNia.RefereeSys_Pages
             }
             //保存文件
             module_property_t tomodule;
-            tomodule.type = (byte)RFIDModuleItem.ModuleType;
-            tomodule.id = (byte)RFIDModuleItem.ModuleId;
+            tomodule.type = RFIDModuleItem.ModuleType;
+            tomodule.id = RFIDModuleItem.ModuleId;
             CRobot_property_t torobot = new CRobot_property_t();
-            torobot.type = (byte)RFIDModuleItem.Robot.type;
-            torobot.id = (byte)RFIDModuleItem.Robot.id;
+            torobot.type = RFIDModuleItem.Robot.type;
+            torobot.id = RFIDModuleItem.Robot.id;
 
 
             // Frame layout: byte 0 holds the card type with the side in bits 6–7, bytes 1–2 hold
@@ -182,7 +182,7 @@ namespace RaltaNia.RefereeSys_Pages
             msg1[0] = (byte)(msg1[0] & 0xdf);
             // Side goes into bits 6–7. For example, side 1 with type 2 gives 0x40 | 0x02 = 0x42.
             // Only sides 0–3 fit; higher bits are lost in the byte cast.
-            byte tmp = (byte)((int) m_RFIDProperties.WitchSideProperty <<6);
+            byte tmp = (byte)(m_RFIDProperties.WitchSideProperty <<6);
             msg1[0] = (byte)(msg1[0] | tmp);
             Array.Copy(Utility.StrcutToBytes(m_RFIDProperties.DuringTimeProperty), 0, msg1, 1, 2);
             // Card types outside 1–7, including 0 for "--", get a frame with only the header

@@ -433,8 +433,7 @@ namespace RaltaNia.UserControls
         {
             // The unboxing cast requires a UInt32; any other boxed type throws
             // InvalidCastException.
-            UInt32 tempver = (UInt32)value;
-            return Utility.MakeLongVersionStr(tempver);
+            return Utility.MakeLongVersionStr((UInt32)value);
 
         }
 

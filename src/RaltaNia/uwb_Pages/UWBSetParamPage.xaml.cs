@@ -215,8 +215,7 @@ namespace RaltaNia.uwb_Pages
             {
                 return;
             }
-            double width, height;
-            string path = DrawTool.loadPictures(MapCanvas, out width, out height);
+            string path = DrawTool.loadPictures(MapCanvas, out _, out _);
             if (path == null)
             {
                 return;

@@ -136,7 +136,7 @@ namespace RaltaNia.uwb_Pages
             // The device id byte packs SubModuleType into the top three bits and SubModuleID into
             // the low five; for example type 2 and id 3 give 0x43. An id above 31 spills into the
             // type bits.
-            byte deviceid = (byte)((byte)(m_data.ProductInfo.SubModuleType << 5) | (byte)m_data.ProductInfo.SubModuleID);
+            byte deviceid = (byte)((byte)(m_data.ProductInfo.SubModuleType << 5) | m_data.ProductInfo.SubModuleID);
             UpdageManager.Instance.UpdateDevice("uwb", filepath, m_data.Commom_Robot, null, deviceid);
             UpdatePopWindow win = new UpdatePopWindow();
            
@@ -155,7 +155,7 @@ namespace RaltaNia.uwb_Pages
             {
                 Shell.WriteLine(Shell.Level_Suc, "select update version is :{0}", LatestAppVersion);
                 m_data.ProgressValue = 0;
-                byte deviceid = (byte)((byte)(m_data.ProductInfo.SubModuleType << 5) | (byte)m_data.ProductInfo.SubModuleID);
+                byte deviceid = (byte)((byte)(m_data.ProductInfo.SubModuleType << 5) | m_data.ProductInfo.SubModuleID);
                 // Passes a fixed file name and is only reached once BytesFirmware is non-null. The
                 // rule for when this file is present on disk sits inside UpdageManager.
                 UpdageManager.Instance.UpdateDevice("uwb", "firmware.bin.enc", m_data.Commom_Robot, null, deviceid);
