@@ -98,7 +98,7 @@ public abstract class BaseService
         try
         {
             // Ids of 1000 or more are silently skipped here.
-            if (ev.id < MAX_QUE_EVENT_NUM)
+            if (ev.id < EventID.MAX_EVENTID)
             {
                 if (m_funArr[ev.id] != null)
                 {

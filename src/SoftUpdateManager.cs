@@ -133,9 +133,9 @@ public class SoftUpdateManager
     private void CheckVersionFormServer()
     {
         //Download from server update.xml
-        AppConfigDownloadEvent ackFromServer = new AppConfigDownloadEvent(DataManager.AppID, "0.0.0.0");
+        AppConfigDownloadEvent downloadEvent = new AppConfigDownloadEvent(DataManager.AppID, "0.0.0.0");
         ServiceManager sev = ServiceManager.Instance;
-        sev.m_svcArr[8].PostEvent(ackFromServer);
+        sev.m_svcArr[8].PostEvent(downloadEvent);
     }
 
     /// <summary>
@@ -309,19 +309,19 @@ public class UpdageManager
         // for both.
         if (productid != null && productversion != null)
         {
-            ConfigDownloadEvent ackFromServer = new ConfigDownloadEvent(productid, 
+            ConfigDownloadEvent downloadEvent = new ConfigDownloadEvent(productid, 
                                                                         productversion,
                                                                         null);
             ServiceManager sev = ServiceManager.Instance;
-            sev.m_svcArr[8].PostEvent(ackFromServer);
+            sev.m_svcArr[8].PostEvent(downloadEvent);
         }
         else
         {
-            ConfigDownloadEvent ackFromServer = new ConfigDownloadEvent(m_data.ProductInfo.ProductID,
+            ConfigDownloadEvent downloadEvent = new ConfigDownloadEvent(m_data.ProductInfo.ProductID,
                                                                        m_data.ProductInfo.ProductVersion,
                                                                        null);
             ServiceManager sev = ServiceManager.Instance;
-            sev.m_svcArr[8].PostEvent(ackFromServer);
+            sev.m_svcArr[8].PostEvent(downloadEvent);
         }
     }
 
@@ -333,12 +333,12 @@ public class UpdageManager
     {
         foreach (ModuleInfo moudle in m_data.FirmwareConfigObj.ListModules)
         {
-            FirmwareDownloadEvent ackFromServer = new FirmwareDownloadEvent(m_data.FirmwareConfigObj.ProductVersion,
+            FirmwareDownloadEvent downloadEvent = new FirmwareDownloadEvent(m_data.FirmwareConfigObj.ProductVersion,
                                                                              m_data.FirmwareConfigObj.ProductID,
                                                                              moudle.ModuleVersion,
                                                                              moudle.ModuleID);
             ServiceManager sev = ServiceManager.Instance;
-            sev.m_svcArr[8].PostEvent(ackFromServer);
+            sev.m_svcArr[8].PostEvent(downloadEvent);
         }
     }
 

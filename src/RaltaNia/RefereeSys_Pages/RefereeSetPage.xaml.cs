@@ -153,9 +153,9 @@ namespace RaltaNia.RefereeSys_Pages
             {
                 if (v.GetType() == typeof(TextBox))
                 {
-                    var msg = v as TextBox;
-                    if(msg.IsVisible ==true)
-                        if (Validation.GetErrors(msg).Count > 0)
+                    var textBox = v as TextBox;
+                    if(textBox.IsVisible ==true)
+                        if (Validation.GetErrors(textBox).Count > 0)
                         {
                             Shell.WriteLine((int)ShowInfoType.INF_ERROR, "TextBox input has err.");
                             return ;
@@ -175,60 +175,60 @@ namespace RaltaNia.RefereeSys_Pages
             // the duration, and bytes 3–7 hold the per-type payload. Any bytes a card type does
             // not use stay 0. The read side gets these payload bytes as info.property, 5 bytes
             // long.
-            byte[] msg1 = new byte[8];     //卡类型 通过标志 持续时间 切换类型 切换持续时间             
-            msg1[0] = (byte)(m_RFIDProperties.CardTypeProperty  ); 
+            byte[] data = new byte[8];     //卡类型 通过标志 持续时间 切换类型 切换持续时间             
+            data[0] = (byte)(m_RFIDProperties.CardTypeProperty  ); 
             // 0xdf is 1101 1111, so only bit 5 of the type byte is cleared before the side is
             // merged in.
-            msg1[0] = (byte)(msg1[0] & 0xdf);
+            data[0] = (byte)(data[0] & 0xdf);
             // Side goes into bits 6–7. For example, side 1 with type 2 gives 0x40 | 0x02 = 0x42.
             // Only sides 0–3 fit; higher bits are lost in the byte cast.
-            byte tmp = (byte)(m_RFIDProperties.WitchSideProperty <<6);
-            msg1[0] = (byte)(msg1[0] | tmp);
-            Array.Copy(Utility.StrcutToBytes(m_RFIDProperties.DuringTimeProperty), 0, msg1, 1, 2);
+            byte side = (byte)(m_RFIDProperties.WitchSideProperty <<6);
+            data[0] = (byte)(data[0] | side);
+            Array.Copy(Utility.StrcutToBytes(m_RFIDProperties.DuringTimeProperty), 0, data, 1, 2);
             // Card types outside 1–7, including 0 for "--", get a frame with only the header
             // filled in.
             if (m_RFIDProperties.CardTypeProperty == (int)RFIDCardType.BLOODCARD)
             {
                 // Healing card: speed goes in bytes 3–4 and the limit in bytes 5–6.
-                Array.Copy(Utility.StrcutToBytes(m_RFIDProperties.AddBloodSpeedProperty), 0, msg1, 3, 2);
-                Array.Copy(Utility.StrcutToBytes(m_RFIDProperties.AddBloodLevelProperty), 0, msg1, 5, 2);
+                Array.Copy(Utility.StrcutToBytes(m_RFIDProperties.AddBloodSpeedProperty), 0, data, 3, 2);
+                Array.Copy(Utility.StrcutToBytes(m_RFIDProperties.AddBloodLevelProperty), 0, data, 5, 2);
             }
             else if (m_RFIDProperties.CardTypeProperty == (int)RFIDCardType.ATTACKCARD)
             {
                 // The attack multiplier is stored in tenths in one byte, so 1.5 becomes 15 and the
                 // usable range is 0–25.5. The cast truncates, so 1.25 is stored as 12.
                 // OnRFIDReadEvent divides by 10 again.
-                msg1[3] = (byte)(m_RFIDProperties.AttackTimesProperty*10);
+                data[3] = (byte)(m_RFIDProperties.AttackTimesProperty*10);
             }
             else if (m_RFIDProperties.CardTypeProperty == (int)RFIDCardType.DEFENDCARD)
             {
-                msg1[3] = m_RFIDProperties.DefendenceProperty;
+                data[3] = m_RFIDProperties.DefendenceProperty;
             }
             else if (m_RFIDProperties.CardTypeProperty == (int)RFIDCardType.POWERCARD)
             {
                 // Energy card: level goes in byte 3 and energy in byte 4.
-                msg1[3] = m_RFIDProperties.PowerLevelProperty;
-                msg1[4] = m_RFIDProperties.EnergyProperty;
+                data[3] = m_RFIDProperties.PowerLevelProperty;
+                data[4] = m_RFIDProperties.EnergyProperty;
             }
             else if (m_RFIDProperties.CardTypeProperty == (int)RFIDCardType.SHOOTSPEEDCARD)
             {
                 // Stored in tenths as UInt16, so 12.3 becomes 123 and the maximum is 6553.5.
                 // OnRFIDReadEvent reverses this with /10.0f.
-                Array.Copy(Utility.StrcutToBytes((UInt16)(m_RFIDProperties.ShootSpeedLevelProperty*10)), 0, msg1, 3, 2);
+                Array.Copy(Utility.StrcutToBytes((UInt16)(m_RFIDProperties.ShootSpeedLevelProperty*10)), 0, data, 3, 2);
             }
             else if (m_RFIDProperties.CardTypeProperty == (int)RFIDCardType.SHOOTFREQCARD)
             {
-                Array.Copy(Utility.StrcutToBytes((UInt16)(m_RFIDProperties.ShootFreqLevelProperty*10)), 0, msg1, 3, 2);
+                Array.Copy(Utility.StrcutToBytes((UInt16)(m_RFIDProperties.ShootFreqLevelProperty*10)), 0, data, 3, 2);
             }
             else if (m_RFIDProperties.CardTypeProperty == (int)RFIDCardType.FUNCTIONCARD)
             {
-                msg1[3] = (byte)(m_RFIDProperties.FuncCardProperty);
+                data[3] = (byte)(m_RFIDProperties.FuncCardProperty);
             }
 
             string key = DeviceKeys.GetKeyTypeName(RFIDModuleItem.ModuleType,
                                                    RFIDModuleItem.ModuleId);
             // The device key is built from the same module type and id as tomodule.
-            DeviceManager.Instance.RFID_WRITE(key, tomodule, torobot, msg1);
+            DeviceManager.Instance.RFID_WRITE(key, tomodule, torobot, data);
         }
         private void BtnCancle(object sender, RoutedEventArgs e)
         {

@@ -402,21 +402,21 @@ namespace RaltaNia.UserControls
         {
             // The value maps to BackgroudState: 0 gives no background, 1 a translucent gold, and 2
             // light green. Other values give no brush.
-            int a = (int)value;
-            SolidColorBrush b = null;
-            if (a == 0)
+            int state = (int)value;
+            SolidColorBrush brush = null;
+            if (state == 0)
             {
-                b = null;
+                brush = null;
             }
-            else if (a == 1)
+            else if (state == 1)
             {
-                b = new SolidColorBrush(Color.FromArgb(200, 255, 215, 0));
+                brush = new SolidColorBrush(Color.FromArgb(200, 255, 215, 0));
             }
-            else if (a == 2)
+            else if (state == 2)
             {
-                b = Brushes.LightGreen;
+                brush = Brushes.LightGreen;
             }
-            return b;
+            return brush;
         }
         public object ConvertBack(object value, Type targetType,
             object parameter, System.Globalization.CultureInfo culture)

@@ -210,8 +210,8 @@ namespace RaltaNia.uwb_Pages
         /// </summary>
         private void OnBtnLoadMap(object sender, RoutedEventArgs e)
         {
-            var u = new RangeValidationUInt16();
-            if (!(InputCheck.Valid(TxtRealWidth, u) & InputCheck.Valid(TxtRealHeight, u)))
+            var rule = new RangeValidationUInt16();
+            if (!(InputCheck.Valid(TxtRealWidth, rule) & InputCheck.Valid(TxtRealHeight, rule)))
             {
                 return;
             }
